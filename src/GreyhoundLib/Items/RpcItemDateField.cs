@@ -1,0 +1,12 @@
+namespace Greyhound.Mcp.GreyhoundLib.Items;
+
+/// <summary>
+/// The member order matches DateField, so an int cast maps like to like.
+/// </summary>
+public enum RpcItemDateField
+{
+    StartDate,
+    EndDate,
+    Created,
+    Modified,
+}
