@@ -42,11 +42,11 @@ public sealed record GreyhoundOptions(
         var transport = ParseTransport(
             Value(environment, "GREYHOUND_MCP_TRANSPORT"),
             Value(environment, "GREYHOUND_MCP_HTTP"));
-        // Only "readonly" in any case gives ReadOnly. Absent or other values run in Full mode.
+        // Only "readonly" in any case gives ReadOnly. Absent or other values run in ReadWrite mode.
         var mode = String.Equals(Value(environment, "GREYHOUND_MCP_MODE"), "readonly",
             StringComparison.OrdinalIgnoreCase)
             ? OperatingMode.ReadOnly
-            : OperatingMode.Full;
+            : OperatingMode.ReadWrite;
         var allowSend = ParseBool(Value(environment, "GREYHOUND_MCP_ALLOW_SEND"), false);
         var allowInsecureHttp = ParseBool(Value(environment, "GREYHOUND_MCP_ALLOW_INSECURE_HTTP"), false);
         var allowInsecureBackendTls = ParseBool(Value(environment, "GREYHOUND_ALLOW_INSECURE_TLS"), false);

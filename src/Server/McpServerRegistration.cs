@@ -213,7 +213,6 @@ public static class McpServerRegistration
         services.Add(new ServiceDescriptor(typeof(CommunicationService), typeof(CommunicationService), lifetime));
         services.Add(new ServiceDescriptor(typeof(DraftService), typeof(DraftService), lifetime));
         services.Add(new ServiceDescriptor(typeof(ContactMutationService), typeof(ContactMutationService), lifetime));
-        services.Add(new ServiceDescriptor(typeof(DraftService), typeof(DraftService), lifetime));
         services.Add(new ServiceDescriptor(typeof(ItemContentService), typeof(ItemContentService), lifetime));
         services.Add(new ServiceDescriptor(typeof(ItemNumberService), typeof(ItemNumberService), lifetime));
         services.Add(new ServiceDescriptor(typeof(AssignmentService), typeof(AssignmentService), lifetime));
@@ -321,7 +320,7 @@ public static class McpServerRegistration
                 var required = ToolRegistry.RequiredLicense(tool);
                 // Foundation tools skip the license lookup entirely, so they keep working even
                 // when the status cannot be obtained.
-                if (required == McpLicense.Foundation)
+                if (required == McpLicense.None)
                 {
                     return await next(context, cancellationToken);
                 }

@@ -28,7 +28,7 @@ public sealed class ToolAccessPolicy
     public bool IsVisible(string toolName)
     {
         // Discovery hides mutations only in read-only mode; every other mode lists all tools.
-        return options.Mode == OperatingMode.Full || !IsMutation(toolName);
+        return options.Mode == OperatingMode.ReadWrite || !IsMutation(toolName);
     }
 
     /// <summary>Returns an error payload if execution is blocked, otherwise null.</summary>

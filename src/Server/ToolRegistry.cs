@@ -61,11 +61,11 @@ public static class ToolRegistry
                 var name = entry.Attribute!.Name ?? entry.Method.Name;
                 var send = policy?.Send ?? false;
                 var requiredLicense = entry.Method.GetCustomAttribute<RequiresLicenseAttribute>();
-                // Without an explicit attribute, mutations need Measurement and others Overview,
-                // plus Config when the policy sets it; a non-mutating config tool needs Overview |
+                // Without an explicit attribute, mutations need Write and others Read,
+                // plus Config when the policy sets it; a non-mutating config tool needs Read |
                 // Config.
                 var license = requiredLicense is null
-                    ? (mutation ? McpLicense.Measurement : McpLicense.Overview) |
+                    ? (mutation ? McpLicense.Write : McpLicense.Read) |
                       (policy?.Config == true ? McpLicense.Config : McpLicense.None)
                     : requiredLicense.License;
 

@@ -100,8 +100,8 @@ public sealed class CommunicationService
             try
             {
                 // Only a single target is passed, so the batch callback is never meant to run.
-                IReadOnlyDictionary<string, object?> response = await locks.ExecuteAsync(new ItemTarget<long>(itemId), operation, _ => throw new InvalidOperationException("Batch operation is not supported."), cancellationToken);
-                return MutationResult.Success(response, new ItemTarget<long>(itemId));
+                IReadOnlyDictionary<string, object?> response = await locks.ExecuteAsync(new[] { itemId }, operation, _ => throw new InvalidOperationException("Batch operation is not supported."), cancellationToken);
+                return MutationResult.Success(response, new[] { itemId });
             }
             catch (Exception ex) { return ServiceExecutionRules.ConvertException(tool, ex, "Review the GREYHOUND error message and correct the requested operation."); }
         }

@@ -30,7 +30,7 @@ public sealed class ContactMutationService
     CreateContactRequest request,
     CancellationToken cancellationToken = default)
   {
-    var blocked = ServiceExecutionRules.CheckPolicy(this.policy, "create_contact", requiresWriteApproval: false);
+    var blocked = ServiceExecutionRules.CheckPolicy(this.policy, "create_contact", sendRequested: false);
     if (blocked is not null) return blocked;
 
     try
@@ -53,11 +53,11 @@ public sealed class ContactMutationService
       };
       var response = await BackendResponse
         .AsDictionaryAsync<long?>(this.contacts.Item.NewAsync(
-          BackendResponse.AsApiPayload(itemValues), isDeletionObject: false, cancellationToken));
+          BackendResponse.AsApiPayload(itemValues), createLocked: false, cancellationToken));
       // A backend error is passed back unchanged, without looking for an ID.
       if (response.ContainsKey("error")) return response;
       var itemId = ResponseId(response);
-      return MutationResult.Success(response, new ItemId<long>(itemId), new[]
+      return MutationResult.Success(response, new[] { itemId }, new[]
       {
         new KeyValuePair<string, object?>("kind", "contact"),
         new KeyValuePair<string, object?>("name", subject)
@@ -82,7 +82,7 @@ public sealed class ContactMutationService
     // Outside the try, so an invalid ID throws to the caller instead of being converted into an
     // error payload.
     ServiceExecutionRules.RequirePositiveItemId(request.ContactId);
-    var blocked = ServiceExecutionRules.CheckPolicy(this.policy, "update_contact", requiresWriteApproval: false);
+    var blocked = ServiceExecutionRules.CheckPolicy(this.policy, "update_contact", sendRequested: false);
     if (blocked is not null) return blocked;
 
     try
@@ -99,7 +99,7 @@ public sealed class ContactMutationService
       {
         var current = await BackendResponse
           .AsNormalizedDictionaryAsync<Greyhound.Mcp.GreyhoundLib.Items.RpcDetailedItem>(
-            this.contacts.Item.GetAsync(request.ContactId, isDeletionObject: false, cancellationToken));
+            this.contacts.Item.GetAsync(request.ContactId, markAsReading: false, cancellationToken));
         // Round-trips through JSON to get a mutable tree that can be edited and then sent with
         // PUT.
         var item = ToJsonObject(current);
@@ -120,7 +120,7 @@ public sealed class ContactMutationService
         var response = await BackendResponse
           .AsDictionaryAsync<object?>(this.contacts.Item.PutAsync(
             BackendResponse.AsApiPayload(ToDictionary(item)), cancellationToken));
-        return MutationResult.Success(response, new ItemId<long>(request.ContactId), new[]
+        return MutationResult.Success(response, new[] { request.ContactId }, new[]
         {
           new KeyValuePair<string, object?>("kind", "contact"),
           new KeyValuePair<string, object?>("updated_fields", UpdatedFields(request)),
@@ -147,7 +147,7 @@ public sealed class ContactMutationService
     CancellationToken cancellationToken = default)
   {
     ServiceExecutionRules.RequirePositiveItemId(contactId);
-    var blocked = ServiceExecutionRules.CheckPolicy(this.policy, "delete_contact", requiresWriteApproval: false);
+    var blocked = ServiceExecutionRules.CheckPolicy(this.policy, "delete_contact", sendRequested: false);
     if (blocked is not null) return blocked;
 
     try
@@ -158,7 +158,7 @@ public sealed class ContactMutationService
       {
         var current = await BackendResponse
           .AsNormalizedDictionaryAsync<Greyhound.Mcp.GreyhoundLib.Items.RpcDetailedItem>(
-            this.contacts.Item.GetAsync(contactId, isDeletionObject: false, cancellationToken));
+            this.contacts.Item.GetAsync(contactId, markAsReading: false, cancellationToken));
         // Verified before DeleteAsync, so an ID that points at another item kind is never deleted.
         // The throw still reaches the finally block.
         EnsureContact(ToJsonObject(current), contactId);
@@ -171,7 +171,7 @@ public sealed class ContactMutationService
         var afterDelete = await this.ReadAfterDeleteAsync(contactId, cancellationToken);
         if (afterDelete is null)
         {
-          return MutationResult.Success(response, new ItemId<long>(contactId), new[]
+          return MutationResult.Success(response, new[] { contactId }, new[]
           {
             new KeyValuePair<string, object?>("kind", "contact"),
             new KeyValuePair<string, object?>("permanently_deleted", true)
@@ -181,7 +181,7 @@ public sealed class ContactMutationService
         if ((flags & ItemFlags.Mask["deleted"]) != 0L)
         {
           // The backend could not hard-delete and moved the item to the trash instead; report that plainly.
-          return MutationResult.Success(response, new ItemId<long>(contactId), new[]
+          return MutationResult.Success(response, new[] { contactId }, new[]
           {
             new KeyValuePair<string, object?>("kind", "contact"),
             new KeyValuePair<string, object?>("permanently_deleted", false),
@@ -466,7 +466,7 @@ public sealed class ContactMutationService
     {
       var outcome = await BackendResponse
         .AsNormalizedDictionaryAsync<Greyhound.Mcp.GreyhoundLib.Items.RpcDetailedItem>(
-          this.contacts.Item.GetAsync(contactId, isDeletionObject: false, cancellationToken));
+          this.contacts.Item.GetAsync(contactId, markAsReading: false, cancellationToken));
       // An empty answer, an error answer or an item without Kind all count as the item no longer
       // existing.
       return outcome.Count == 0 || outcome.ContainsKey("error") || !outcome.ContainsKey("Kind") ? null : outcome;

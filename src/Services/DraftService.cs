@@ -44,7 +44,7 @@ public sealed class DraftService(IDraftClient draftClient, IItemLockClient lockC
         _ = await _lockClient.Item.LockAsync(request.ItemId, cancellationToken).AsDictionaryAsync();
         try
         {
-            var item = await _client.Item.GetAsync(request.ItemId, normalize: false, cancellationToken).AsNormalizedDictionaryAsync();
+            var item = await _client.Item.GetAsync(request.ItemId, markAsReading: false, cancellationToken).AsNormalizedDictionaryAsync();
             // A missing or non-numeric State fails TryState and is rejected the same way as any
             // State other than 6.
             if (!TryState(item, out var state) || state != 6)
@@ -102,7 +102,7 @@ public sealed class DraftService(IDraftClient draftClient, IItemLockClient lockC
             merged["ID"] = request.ItemId;
 
             var response = await _client.Item.PutAsync(BackendResponse.AsApiPayload(merged), cancellationToken).AsDictionaryAsync();
-            var result = MutationResult.Success(response, request.ItemId);
+            var result = MutationResult.Success(response, new[] { request.ItemId });
             // Verification runs only when some body input was sent and the backend reply carries
             // no "error" key.
             if ((request.BodyHtml is not null || request.BodyText is not null || request.SourceHtml is not null) && !response.ContainsKey("error"))
@@ -210,7 +210,7 @@ public sealed class DraftService(IDraftClient draftClient, IItemLockClient lockC
             ? new Dictionary<string, object?>(map, StringComparer.Ordinal)
             : new Dictionary<string, object?>(StringComparer.Ordinal);
 
-    private static void ApplyBody(Dictionary<string, object?> merged, string property, string? bodyHtml, string? bodyText)
+    internal static void ApplyBody(Dictionary<string, object?> merged, string property, string? bodyHtml, string? bodyText)
     {
         var properties = AsMutable(merged.GetValueOrDefault("Properties"));
         var section = AsMutable(properties.GetValueOrDefault(property));
@@ -255,7 +255,7 @@ public sealed class DraftService(IDraftClient draftClient, IItemLockClient lockC
     {
         try
         {
-            var item = await _client.Item.GetAsync(itemId, normalize: false, cancellationToken).AsNormalizedDictionaryAsync();
+            var item = await _client.Item.GetAsync(itemId, markAsReading: false, cancellationToken).AsNormalizedDictionaryAsync();
             // An empty or error reply means "unknown" (null), not "not stored".
             if (item.Count == 0 || item.ContainsKey("error")) return (null, false);
             if (sourceProperty is null) return (BackendItemPayload.HasBody(item), false);

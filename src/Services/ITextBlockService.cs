@@ -1,6 +1,5 @@
 using System.Text.Json;
 using Greyhound.Mcp.Client;
-using Greyhound.Mcp.GreyhoundLib.Data;
 
 namespace Greyhound.Mcp.Services;
 

@@ -85,7 +85,7 @@ namespace Greyhound.Mcp.Services
                     // The locked flag comes from the tool name and is true only for "lock_item".
                     // The names passed by the public methods must stay in step with this
                     // comparison.
-                    return MutationResult.Success(result, new { itemId },
+                    return MutationResult.Success(result, new[] { itemId },
                         new KeyValuePair<string, object>("locked", tool == "lock_item"));
                 }
                 catch (Exception exception)

@@ -89,7 +89,7 @@ public static class MasterDataReferences
     public static AssignmentDefinition[] SameLevel(
         IReadOnlyList<AssignmentDefinition> entries,
         string name,
-        long? parentRef,
+        long? parentRef = null,
         long? excludedId = null) =>
         entries.Where(entry => entry.Id != excludedId && ParentOf(entry) == parentRef &&
             string.Equals(entry.Name, name.Trim(), StringComparison.OrdinalIgnoreCase)).ToArray();
@@ -102,7 +102,7 @@ public static class MasterDataReferences
         IReadOnlyList<AssignmentDefinition> before,
         IReadOnlyList<AssignmentDefinition> after,
         string name,
-        long? parentRef) =>
+        long? parentRef = null) =>
         SameLevel(after, name, parentRef)
             .Where(entry => !before.Any(existing => existing.Id == entry.Id))
             .Select(entry => (long?)entry.Id)

@@ -1,5 +1,4 @@
 using System.Globalization;
-using Greyhound.Mcp.Auditing;
 using Greyhound.Mcp.Client;
 using Greyhound.Mcp.Enrichment;
 using Greyhound.Mcp.GreyhoundLib.Items;

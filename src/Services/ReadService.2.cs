@@ -24,5 +24,5 @@ public enum UserFieldComparison
 /// <summary>
 /// Summary is zero, so default(ItemFieldSet) is Summary.
 /// </summary>
-public enum ItemFieldSet { Summary, Identifiers }
+public enum ItemFieldSet { Summary, Identifiers, Full }
 public enum ItemOrderField { Group, User, Topic, Color, Priority, From, Subject, Number, Size, StartDate, EndDate, Created, Modified, Remind, Recipient, Id, None }

@@ -334,7 +334,7 @@ public sealed class ReadService(
         {
             var page = await ListPageAsync(
                 new ItemFilter(
-                    SearchFields: ["number"],
+                    SearchIn: ["number"],
                     Search: threadNumber,
                     Limit: 1,
                     IncludeBodySnippet: true,
@@ -524,7 +524,7 @@ public sealed class ReadService(
             // One full fetch per contact, made sequentially.
             var full = ToDictionary(await BackendResponse.RawAsync(client.Item.GetAsync(
                 id,
-                loadAttachments: false,
+                markAsReading: false,
                 cancellationToken: cancellationToken
             )));
             contacts.Add(ContactResult(id, summary, full));
@@ -625,7 +625,6 @@ public sealed class ReadService(
             .Select(item => ReadResponseMapper.EnrichItem(
                 ToDictionary(item),
                 options.PublicUrl,
-                includeFullContacts: false,
                 includeBodySnippet: true,
                 includeFullBody: false,
                 includeRemarks: true,
@@ -729,7 +728,7 @@ public sealed class ReadService(
         var summary = ToDictionary(match);
         var full = ToDictionary(await BackendResponse.RawAsync(client.Item.GetAsync(
             id.Value,
-            loadAttachments: false,
+            markAsReading: false,
             cancellationToken: cancellationToken
         )));
         return ContactResult(id.Value, summary, full);
@@ -743,7 +742,7 @@ public sealed class ReadService(
     {
         var raw = ToDictionary(await BackendResponse.RawAsync(client.Item.GetAsync(
             id,
-            loadAttachments: false,
+            markAsReading: false,
             cancellationToken: cancellationToken
         )));
         return EnrichItem(raw, details);
@@ -772,7 +771,6 @@ public sealed class ReadService(
     ) => ReadResponseMapper.EnrichItem(
         item,
         options.PublicUrl,
-        includeFullContacts: false,
         includeBodySnippet: details.IncludeBodySnippet,
         includeFullBody: details.IncludeFullBody,
         includeRemarks: details.IncludeRemarks,
@@ -789,7 +787,7 @@ public sealed class ReadService(
 
     private static ItemFilter FilterForCorrespondence(string query, int limit, ReadDetailOptions details) => new(
         Search: query,
-        SearchFields: [.. AddressSearchFields],
+        SearchIn: [.. AddressSearchFields],
         Limit: Math.Max(1, limit),
         IncludeBodySnippet: details.IncludeBodySnippet,
         IncludeFullBody: details.IncludeFullBody,
@@ -860,7 +858,6 @@ public sealed class ReadService(
         var enriched = ReadResponseMapper.EnrichItem(
             full,
             options.PublicUrl,
-            includeFullContacts: false,
             includeBodySnippet: true,
             includeFullBody: false,
             includeUserFields: false,
@@ -890,7 +887,6 @@ public sealed class ReadService(
         var mapped = ReadResponseMapper.EnrichItem(
             ToDictionary(item),
             options.PublicUrl,
-            includeFullContacts: false,
             includeBodySnippet: filter.IncludeBodySnippet,
             includeFullBody: filter.IncludeFullBody,
             includeRemarks: filter.IncludeRemarks,

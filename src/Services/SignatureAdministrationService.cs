@@ -118,7 +118,7 @@ public sealed class SignatureAdministrationService
   {
     var policyRefusal = ServiceExecutionRules.CheckPolicy(
 
-     _policy, "create_signature", mutatesFormerContactData: false
+     _policy, "create_signature", sendRequested: false
     );
 
 
@@ -258,7 +258,7 @@ public sealed class SignatureAdministrationService
   {
     var policyRefusal = ServiceExecutionRules.CheckPolicy(
 
-     _policy, "update_signature", mutatesFormerContactData: false
+     _policy, "update_signature", sendRequested: false
     );
 
 
@@ -430,7 +430,7 @@ public sealed class SignatureAdministrationService
   {
     var policyRefusal = ServiceExecutionRules.CheckPolicy(
 
-     _policy, "delete_signature", mutatesFormerContactData: false
+     _policy, "delete_signature", sendRequested: false
     );
 
 

@@ -184,7 +184,7 @@ public sealed class UserFieldAdministrationService
                 return FieldProtected("update_userfield", id, protectedFields);
             // The field's own ID is excluded, so keeping its current name is not reported as a
             // duplicate.
-            var sameName = name is null ? [] : MasterDataReferences.SameLevel(fields, name, excludingId: id);
+            var sameName = name is null ? [] : MasterDataReferences.SameLevel(fields, name, excludedId: id);
             if (sameName.Length > 0)
                 return MasterDataResults.Duplicate("update_userfield",
                     $"Es gibt bereits ein benutzerdefiniertes Feld '{name!.Trim()}'.", sameName.Select(MasterDataResults.Summary));

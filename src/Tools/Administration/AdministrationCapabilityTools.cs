@@ -181,9 +181,9 @@ namespace Greyhound.Mcp.Tools.Administration;
 		                AdministrationToolInputParser.Flags(flags, nameof(flags)),
 		                AdministrationToolInputParser.Search(search, nameof(search))),
 	            new AdvancedFilterCriteria(
-	                AdministrationToolInputParser.Period(date, nameof(date), allowField: true),
-	                AdministrationToolInputParser.Period(remind, nameof(remind), allowField: false),
-	                AdministrationToolInputParser.Range(size_kb, nameof(size_kb), isKilobyte: true),
+	                AdministrationToolInputParser.Period(date, nameof(date), withField: true),
+	                AdministrationToolInputParser.Period(remind, nameof(remind), withField: false),
+	                AdministrationToolInputParser.Range(size_kb, nameof(size_kb), wholeNumbers: true),
 	                AdministrationToolInputParser.UserFieldConditions(userfield_conditions, nameof(userfield_conditions))),
 		            create_anyway,
 		            AdministrationToolInputParser.Appearance(icon, position));
@@ -235,9 +235,9 @@ namespace Greyhound.Mcp.Tools.Administration;
 		                AdministrationToolInputParser.Flags(flags, nameof(flags)),
 		                AdministrationToolInputParser.Search(search, nameof(search))),
 	            new AdvancedFilterCriteria(
-	                AdministrationToolInputParser.Period(date, nameof(date), allowField: true),
-	                AdministrationToolInputParser.Period(remind, nameof(remind), allowField: false),
-	                AdministrationToolInputParser.Range(size_kb, nameof(size_kb), isKilobyte: true),
+	                AdministrationToolInputParser.Period(date, nameof(date), withField: true),
+	                AdministrationToolInputParser.Period(remind, nameof(remind), withField: false),
+	                AdministrationToolInputParser.Range(size_kb, nameof(size_kb), wholeNumbers: true),
 	                AdministrationToolInputParser.UserFieldConditions(userfield_conditions, nameof(userfield_conditions))),
 		            AdministrationToolInputParser.Appearance(icon, position));
 

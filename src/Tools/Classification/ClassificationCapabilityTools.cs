@@ -1,7 +1,6 @@
 using System.Linq;
 using System.ComponentModel;
 using System.Text.Json;
-using Greyhound.Mcp.Mcp;
 using Greyhound.Mcp.Services;
 using ModelContextProtocol.Server;
 

@@ -136,9 +136,7 @@ public sealed class ContactCapabilityTools(IReadService readService, ContactMuta
                 IncludeKindSpecific: include_kind_specific,
                 IncludeRawHeader: include_raw_header,
                 IncludeAllRecipients: include_all_recipients,
-                IncludeBodySnippet: include_body_snippet,
-                BodySnippetMaxLength: 50,
-                IncludePublicUrl: false));
+                IncludeBodySnippet: include_body_snippet));
 
     /// <summary>
     /// A missing query reaches the service as an empty string, never as null. A null kinds or
