@@ -198,6 +198,7 @@ public static class Items
         ".jpg" or ".jpeg" => "image/jpeg",
         ".gif" => "image/gif",
         ".eml" => "message/rfc822",
+        ".dif" => "image/x-dif",
         _ => "application/octet-stream",
     };
 

@@ -31,6 +31,7 @@ public static class StandInApp
                 return handler(new RpcCall(store, user, arguments as JsonObject ?? []));
             });
         });
+        Downloads.Map(app);
         return app;
     }
 
