@@ -170,7 +170,7 @@ public sealed class CommunicationService
             new("GroupRef", groupId),
             new("Recipients", BackendItemPayload.ToAddressList(request.Recipients)),
             new("TopicRef", request.Topic),
-            new("UserRef", request.User),
+            new("UserRef", request.User is null ? null : ServiceExecutionRules.ResolveCatalogReference("user", request.User, catalog)),
             new("Priority", PriorityValues.ToBackendValue(request.Priority)),
             new("TemplateRef", BackendItemPayload.NormalizeTemplate(request.Template)),
             new("AttachmentPaths", request.AttachmentPaths),

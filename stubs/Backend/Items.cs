@@ -85,9 +85,9 @@ public static class Items
         item["ID"] = id;
         item["UserRef"] ??= call.UserId;
         if (string.IsNullOrWhiteSpace(item["Number"]?.ToString())) item["Number"] = $"T-{id:D6}";
-        item["State"] ??= 0;
-        item["Priority"] ??= 2;
-        item["Flags"] ??= 0;
+        item["State"] ??= 0L;
+        item["Priority"] ??= 2L;
+        item["Flags"] ??= 0L;
         item["Created"] = Store.Now();
         item["Modified"] = Store.Now();
         item["StartDate"] ??= Store.Now();
