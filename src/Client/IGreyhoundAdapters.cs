@@ -24,6 +24,7 @@ public interface IRawReadEndpointClient
     /// </summary>
     RpcItems Item { get; }
     RpcInfo Info { get; }
+    RpcUsers User { get; }
 }
 
 /// <summary>

@@ -61,6 +61,17 @@ public sealed class ReadService(
     private async Task<ItemPage> ListPageAsync(ItemFilter filter, CancellationToken cancellationToken)
     {
         var limits = await GetServerLimitsAsync(cancellationToken);
+        // 'me' in users and exclude_users stands for the logged-in user and becomes that user's id;
+        // a user that can't be found is an error.
+        if (new[] { filter.Users, filter.ExcludeUsers }.Any(users => users?.Contains("me", StringComparer.OrdinalIgnoreCase) == true))
+        {
+            var me = (await client.User.GetUserInfoAsync(cancellationToken)).Value?.ID is long id and > 0
+                ? id.ToString(CultureInfo.InvariantCulture)
+                : throw new ArgumentException("'me' stands for the logged-in user, who could not be found.");
+            IReadOnlyList<string>? Me(IReadOnlyList<string>? users) =>
+                users?.Select(user => string.Equals(user, "me", StringComparison.OrdinalIgnoreCase) ? me : user).ToArray();
+            filter = filter with { Users = Me(filter.Users), ExcludeUsers = Me(filter.ExcludeUsers) };
+        }
         var postFilter = ItemPostFilter.From(filter);
         // Attachment post-filtering also asks the backend for attachment-flagged items only,
         // so the client-side check runs over a smaller page.

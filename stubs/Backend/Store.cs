@@ -45,7 +45,7 @@ public sealed class Store
     public static long? Reference(JsonNode? value, string name)
     {
         if (value is null) return null;
-        if (value is JsonValue number && number.GetValueKind() == JsonValueKind.Number && number.TryGetValue<long>(out var id)) return id;
+        if (value is JsonValue number && number.GetValueKind() == JsonValueKind.Number && long.TryParse(number.ToJsonString(), out var id)) return id;
         if (value is JsonValue text && text.GetValueKind() == JsonValueKind.String && long.TryParse(text.GetValue<string>(), out id)) return id;
         throw BackendError.BadRequest($"{name} must be a numeric reference, not {value.ToJsonString()}.");
     }
