@@ -1,4 +1,4 @@
-// Stand-in for the groupware backend (not the real server): the four download paths and the attachment list.
+// Stand-in for the groupware backend (not the real server): the four download paths.
 // ItemsRender and ItemsThumbnail stand in for the server's renderer, which is not rebuilt: a minimal PDF of
 // the item's text and a small grey JPEG, just enough for the callers to run.
 using System.Text;
@@ -33,15 +33,6 @@ public static class Downloads
             var item = ItemOf(store, id);
             return (Thumbnail, "image/jpeg", $"{item["ID"]}.jpg");
         }));
-    }
-
-    /// <summary>The item's attachments without their bytes; AttachmentID and ID are the same.</summary>
-    [Rpc("RpcItems_GetAttachmentList")]
-    private static JsonNode GetAttachmentList(RpcCall call)
-    {
-        var id = call.Id();
-        call.Store.Get(Items.Table, id, "Item");
-        return new JsonArray(Items.AttachmentsOf(call.Store, id).Select(Items.AttachmentView).ToArray());
     }
 
     private static IResult Send(HttpContext context, Store store, Func<(byte[] Bytes, string ContentType, string Name)> download)
