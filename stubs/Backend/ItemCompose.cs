@@ -6,7 +6,6 @@ namespace Greyhound.Backend;
 
 public static class ItemCompose
 {
-    public const long RemarksFlag = 4096;
     private const long QuestionState = 2;
 
     /// <summary>
@@ -23,14 +22,7 @@ public static class ItemCompose
         foreach (var (reference, table, what) in new[] { ("TopicRef", "Topics", "Topic"), ("ColorRef", "Colors", "Color"), ("TextBlockRef", "TextBlocks", "Text block") })
             if (call.Long(reference) is > 0 and var refId) item[reference] = (long)call.Store.Get(table, refId, what)["ID"]!;
         item["State"] = QuestionState;
-        if (!string.IsNullOrWhiteSpace(call.Text("Remark")))
-        {
-            (item["Remarks"] as JsonArray ?? (JsonArray)(item["Remarks"] = new JsonArray())).Add(new JsonObject
-            {
-                ["Text"] = call.Text("Remark"), ["RuleName"] = null, ["UserName"] = call.User["Username"]?.DeepClone(), ["Date"] = Store.Now(),
-            });
-            item["Flags"] = Items.Flags(item) | RemarksFlag;
-        }
+        ItemSetters.AddRemark(call, item, call.Text("Remark"));
         Items.Touch(item);
         return null;
     }

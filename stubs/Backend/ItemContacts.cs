@@ -59,10 +59,6 @@ public static class ItemContacts
     private static void Remark(RpcCall call, JsonObject item)
     {
         Items.Touch(item);
-        if (string.IsNullOrWhiteSpace(call.Text("Remark"))) return;
-        ((item["Remarks"] ??= new JsonArray()) as JsonArray)?.Add(new JsonObject
-        {
-            ["Text"] = call.Text("Remark"), ["RuleName"] = null, ["UserName"] = call.User["Username"]?.DeepClone(), ["Date"] = Store.Now(),
-        });
+        ItemSetters.AddRemark(call, item, call.Text("Remark"));
     }
 }

@@ -33,7 +33,8 @@ public static class ItemSetters
         return null;
     }
 
-    private static void AddRemark(RpcCall call, JsonObject item, string? text)
+    /// <summary>Adds a non-blank remark with its author and date, and sets the remarks flag.</summary>
+    public static void AddRemark(RpcCall call, JsonObject item, string? text)
     {
         if (string.IsNullOrWhiteSpace(text)) return;
         if (item["Remarks"] is not JsonArray remarks) item["Remarks"] = remarks = [];
