@@ -25,9 +25,9 @@ public static class ToolArgumentGuard
             return null;
         }
 
-        // Only config-licensed tools are guarded; other tools, and unknown names (license None),
-        // pass.
-        if (ToolRegistry.RequiredLicense(tool) != McpLicense.Config)
+        // Only config-licensed tools (Config alone or with Write) are guarded; other tools, and
+        // unknown names (license None), pass.
+        if (!ToolRegistry.RequiredLicense(tool).HasFlag(McpLicense.Config))
         {
             return null;
         }

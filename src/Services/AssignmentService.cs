@@ -55,7 +55,7 @@ public sealed class AssignmentService(
         // parent.
         var duplicates = existing.Where(topic =>
             string.Equals(topic.Name, name.Trim(), StringComparison.OrdinalIgnoreCase)
-            && topic.ParentRef == parentRef).ToArray();
+            && MasterDataReferences.ParentOf(topic) == parentRef).ToArray();
         // createAnyway skips the duplicate stop but not the category check.
         if (duplicates.Length > 0 && !createAnyway)
         {
@@ -515,7 +515,7 @@ public sealed class AssignmentService(
         var after = await ListTopicsAsync(cancellationToken);
         // SingleOrDefault throws InvalidOperationException if more than one new entry matches.
         return after.Where(topic => !before.Any(existing => existing.Id == topic.Id) && string.Equals(topic.Name, name.Trim(), StringComparison.OrdinalIgnoreCase)
-            && topic.ParentRef == parentRef)
+            && MasterDataReferences.ParentOf(topic) == parentRef)
             .Select(topic => (long?)topic.Id).SingleOrDefault();
     }
 
