@@ -256,10 +256,10 @@ public sealed class CommunicationService
         return flags;
     }
     /// <summary>
-    /// Draft gives 6, an incoming call gives 0, everything else gives 1. A draft outgoing call is
-    /// 6.
+    /// Draft gives 6, a reply gives 3 (answer), an incoming call gives 0, everything else gives 1.
+    /// A draft outgoing call or a reply draft is 6.
     /// </summary>
-    private static int InitialState(CreateCommunicationItemRequest request) => request.Draft ? 6 : (IsIncomingCall(request) ? 0 : 1);
+    private static int InitialState(CreateCommunicationItemRequest request) => request.Draft ? 6 : request.ReplyToItemId is not null ? 3 : (IsIncomingCall(request) ? 0 : 1);
     private static bool IsOutgoingCommunication(CreateCommunicationItemRequest request) => IsCommunicationKind(request.Kind) && !IsIncomingCall(request);
     private static bool IsIncomingCall(CreateCommunicationItemRequest request) => IsCallKind(request.Kind) && string.Equals(request.Direction, "incoming", StringComparison.OrdinalIgnoreCase);
     private static bool IsKnownDirection(string direction) => direction.ToLowerInvariant() is "incoming" or "outgoing";

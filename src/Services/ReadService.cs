@@ -538,7 +538,7 @@ public sealed class ReadService(
                 markAsReading: false,
                 cancellationToken: cancellationToken
             )));
-            contacts.Add(ContactResult(id, summary, full));
+            contacts.Add(ContactResult(id, summary, full, kinds));
         }
 
         return new Dictionary<string, object?>
@@ -701,7 +701,8 @@ public sealed class ReadService(
         var json = new Dictionary<string, object?>
         {
             ["SearchFor"] = query,
-            ["SearchFields"] = SearchFieldMask.Compute(searchIn, 1),
+            // Without search_in: address and remarks, and the user fields too for a purely numeric query.
+            ["SearchFields"] = SearchFieldMask.Compute(searchIn, 1 | 32 | (query.Trim().All(char.IsAsciiDigit) ? 16 : 0)),
             ["Kinds"] = 0x00000100,
         };
         return await BackendResponse.RawAsync(client.Item.GetListAsync(
@@ -848,7 +849,8 @@ public sealed class ReadService(
     private Dictionary<string, object?> ContactResult(
         long id,
         IReadOnlyDictionary<string, object?> summary,
-        IReadOnlyDictionary<string, object?> full
+        IReadOnlyDictionary<string, object?> full,
+        IReadOnlyList<string>? kinds = null
     )
     {
         var properties = full.GetValueOrDefault("Properties") as IReadOnlyDictionary<string, object?>;
@@ -887,7 +889,7 @@ public sealed class ReadService(
             ["firstname"] = firstname,
             ["lastname"] = lastname,
             ["company"] = company,
-            ["com_links"] = ComLinks(contact is null ? null : contact.GetValueOrDefault("ComLinks")),
+            ["com_links"] = ComLinks(contact is null ? null : contact.GetValueOrDefault("ComLinks"), kinds),
             ["group"] = enriched.GetValueOrDefault("group") ?? Text(summary, "GroupName"),
             ["deeplink"] = new DeepLinkBuilder(options.PublicUrl).Item(id, "contact", StateValue(full), subject),
         };
@@ -1017,7 +1019,7 @@ public sealed class ReadService(
         return long.TryParse(idKey, out var id) ? id : null;
     }
 
-    private static object[] ComLinks(object? value)
+    private static object[] ComLinks(object? value, IReadOnlyList<string>? kinds)
     {
         if (value is not IEnumerable<object?> links)
         {
@@ -1027,6 +1029,7 @@ public sealed class ReadService(
         return links
             .OfType<IReadOnlyDictionary<string, object?>>()
             .Where(link => LinkKind(link) != 5)
+            .Where(link => kinds is not { Count: > 0 } || kinds.Contains(ContactLinkKind(LinkKind(link)), StringComparer.OrdinalIgnoreCase))
             .Select(link => (object)MapComLink(link))
             .ToArray();
     }

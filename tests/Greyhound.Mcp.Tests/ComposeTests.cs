@@ -4,6 +4,7 @@ using Greyhound.Mcp.Tests.Support;
 using Greyhound.Mcp.Tools.Administration;
 using Greyhound.Mcp.Tools.Classification;
 using Greyhound.Mcp.Tools.Communication;
+using Greyhound.Mcp.Tools.Items;
 
 namespace Greyhound.Mcp.Tests;
 
@@ -63,8 +64,12 @@ public sealed class ComposeTests(StandIn standIn) : IClassFixture<StandIn>
         var firstId = Id(await compose.CreateItem("email", "Frage", Json("\"Support\""), body_text: "Wie geht das?", recipients: ["kunde@example.com"]));
         var first = Item(firstId);
         Assert.Equal(64L, (long)first["Flags"]! & 64);
-        var reply = Item(Id(await compose.CreateItem("email", "Re: Frage", Json("\"Support\""), body_text: "So.", recipients: ["kunde@example.com"], reply_to_item_id: firstId)));
+        var replyId = Id(await compose.CreateItem("email", "Re: Frage", Json("\"Support\""), body_text: "So.", recipients: ["kunde@example.com"], reply_to_item_id: firstId));
+        var reply = Item(replyId);
         Assert.Equal((first["Number"]!.ToString(), firstId), (reply["Number"]!.ToString(), (long)reply["RefID"]!));
+        var items = c.Tool<ItemCapabilityTools>();
+        Assert.Equal("answer", Composition.Json(await items.GetItem(replyId)).GetProperty("state").GetString());
+        Assert.Equal(1, Composition.Json(await items.CountItems(groups: ["Support"], states: ["answer"])).GetProperty("count").GetInt32());
 
         Assert.True(Composition.Json(await compose.SetItemQuestion(firstId, topic: Json("\"Anfrage\""), remark: "beantwortet")).GetProperty("ok").GetBoolean());
         first = Item(firstId);

@@ -4,6 +4,7 @@ using Greyhound.Mcp.Tools.Administration;
 using Greyhound.Mcp.Tools.Classification;
 using Greyhound.Mcp.Tools.Communication;
 using Greyhound.Mcp.Tools.Contacts;
+using Greyhound.Mcp.Tools.Metadata;
 
 namespace Greyhound.Mcp.Tests;
 
@@ -32,6 +33,11 @@ public sealed class ContactTests(StandIn standIn) : IClassFixture<StandIn>
         Assert.Equal("Anna Berg (Bergbau GmbH)", byName.GetProperty("name").GetString());
         Assert.Equal(["email", "phone"], byName.GetProperty("com_links").EnumerateArray().Select(link => link.GetProperty("kind").GetString()));
         Assert.Equal(contact, Composition.Json(await contacts.SearchContacts("anna@bergbau.example")).GetProperty("contacts")[0].GetProperty("id").GetInt64());
+        // Without search_in the remarks are searched too; kinds keeps only the links of those kinds.
+        await composition.Tool<MetadataCapabilityTools>().AddRemark(contact, "Stammkundin seit Jahren");
+        var byRemark = Composition.Json(await contacts.SearchContacts("stammkundin", kinds: ["phone"])).GetProperty("contacts")[0];
+        Assert.Equal(contact, byRemark.GetProperty("id").GetInt64());
+        Assert.Equal(["phone"], byRemark.GetProperty("com_links").EnumerateArray().Select(link => link.GetProperty("kind").GetString()));
 
         Assert.True(Composition.Json(await contacts.UpdateContact(contact, company: "Bergwerk AG")).GetProperty("ok").GetBoolean());
         Assert.Equal("Anna Berg (Bergwerk AG)", Composition.Json(await contacts.SearchContacts("bergwerk")).GetProperty("contacts")[0].GetProperty("name").GetString());

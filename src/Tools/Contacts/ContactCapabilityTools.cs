@@ -100,7 +100,7 @@ public sealed class ContactCapabilityTools(IReadService readService, ContactMuta
     /// <summary>
     /// Parameter names are snake_case to match the names the description tells the assistant to
     /// use. The mode is passed on as a raw string and interpreted by the read service. Snippet
-    /// length and public URLs are fixed here and not offered to the assistant.
+    /// length and public URLs are not offered to the assistant: the read service sets them itself.
     /// </summary>
     [McpServerTool(Name = "list_correspondence_with_contact")]
     [Description(
