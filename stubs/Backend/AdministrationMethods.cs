@@ -1,5 +1,5 @@
-// Stand-in for the groupware backend (not the real server): the order of filters among their siblings and
-// the default template a new template starts from.
+// Stand-in for the groupware backend (not the real server): the order of filters among their siblings (a new
+// one goes first) and the default template a new template starts from.
 using System.Globalization;
 using System.Text.Json.Nodes;
 
@@ -19,16 +19,30 @@ public static class AdministrationMethods
         var order = call.Long("order") ?? throw BackendError.BadRequest("order is required.");
         var filter = call.Store.Get("Filters", id, "Filter");
         call.Store.RequireUnlockedFor("Filters", id, call.UserId, "Filter");
-        var parent = Store.Reference(filter["ParentRef"], "ParentRef") ?? 0;
-        var siblings = call.Store.Table("Filters").Values
-            .Where(row => (Store.Reference(row["ParentRef"], "ParentRef") ?? 0) == parent)
-            .OrderBy(Rank).ThenBy(row => (long)row["ID"]!).ToList();
+        var siblings = Siblings(call.Store, filter);
         var target = siblings.FindIndex(row => row != filter && Rank(row) == order);
         if (target < 0) target = siblings.FindIndex(row => row != filter && Rank(row) > order);
         siblings.Remove(filter);
         siblings.Insert(target < 0 ? siblings.Count : Math.Min(target, siblings.Count), filter);
-        for (var index = 0; index < siblings.Count; index++) siblings[index]["Order"] = (long)index + 1;
+        Renumber(siblings);
         return null;
+    }
+
+    /// <summary>A new filter goes first among the filters of its parent, and the siblings are numbered 1..n again.</summary>
+    public static void PlaceFirst(Store store, JsonObject filter) =>
+        Renumber([filter, .. Siblings(store, filter).Where(row => row != filter)]);
+
+    private static List<JsonObject> Siblings(Store store, JsonObject filter)
+    {
+        var parent = Store.Reference(filter["ParentRef"], "ParentRef") ?? 0;
+        return store.Table("Filters").Values
+            .Where(row => (Store.Reference(row["ParentRef"], "ParentRef") ?? 0) == parent)
+            .OrderBy(Rank).ThenBy(row => (long)row["ID"]!).ToList();
+    }
+
+    private static void Renumber(List<JsonObject> siblings)
+    {
+        for (var index = 0; index < siblings.Count; index++) siblings[index]["Order"] = (long)index + 1;
     }
 
     private static long Rank(JsonObject row) => Store.Reference(row["Order"], "Order") ?? 0;

@@ -66,12 +66,7 @@ public static class Items
     public static void Touch(JsonObject item) => item["Modified"] = Store.Now();
 
     [Rpc("RpcItems_Get")]
-    private static JsonNode Get(RpcCall call)
-    {
-        var item = call.Store.Get(Table, call.Id(), "Item");
-        if (call.Flag("MarkAsReading")) item["Flags"] = Flags(item) | 1;
-        return View(call.Store, item);
-    }
+    private static JsonNode Get(RpcCall call) => View(call.Store, call.Store.Get(Table, call.Id(), "Item"));
 
     /// <summary>
     /// Stores a new item: the user defaults to the caller, the thread number to a new one;
@@ -100,7 +95,10 @@ public static class Items
         return id;
     }
 
-    /// <summary>Replaces the stored fields with the written ones; Created and the attachments stay.</summary>
+    /// <summary>
+    /// Replaces the stored fields with the written ones; Created and the attachments stay. The renderer is not
+    /// rebuilt: a body section with EditorData and no ViewData gets its EditorData as ViewData.
+    /// </summary>
     [Rpc("RpcItems_Put")]
     private static JsonNode? Put(RpcCall call)
     {
@@ -110,18 +108,20 @@ public static class Items
         var item = Written(written);
         item["ID"] = id;
         item["Created"] = stored["Created"]?.DeepClone();
+        foreach (var section in (item["Properties"] as JsonObject ?? []).Select(kind => kind.Value).OfType<JsonObject>())
+            if (section["EditorData"] is not null && section["ViewData"] is null) section["ViewData"] = section["EditorData"]!.DeepClone();
         Touch(item);
         call.Store.Table(Table)[id] = item;
         return null;
     }
 
-    /// <summary>The first delete moves the item to the trash (flag 2); deleting a trashed item removes it.</summary>
+    /// <summary>Removes the item and its attachments while the settings' AllowDelete is true; otherwise it moves the item to the trash (flag 2).</summary>
     [Rpc("RpcItems_Delete")]
     private static JsonNode? Delete(RpcCall call)
     {
         var id = call.Id();
         var item = Writable(call, id);
-        if ((Flags(item) & TrashFlag) == 0)
+        if (call.Store.Settings["AllowDelete"]?.GetValue<bool>() != true)
         {
             item["Flags"] = Flags(item) | TrashFlag;
             Touch(item);
@@ -202,13 +202,14 @@ public static class Items
         _ => "application/octet-stream",
     };
 
-    /// <summary>A written item less the computed keys; its kind must be one of 0..9 and its references numeric.</summary>
+    /// <summary>A written item less the computed keys; its kind must be one of 0..9 and its references (user fields' too) numeric.</summary>
     private static JsonObject Written(JsonObject item)
     {
         foreach (var key in Computed) item.Remove(key);
         if (Store.Reference(item["Kind"], "Kind") is not (>= 0 and <= 9))
             throw BackendError.BadRequest($"Unknown item kind {item["Kind"]?.ToJsonString() ?? "null"}.");
         foreach (var (reference, _, _, _) in Labels) Store.Reference(item[reference], reference);
+        foreach (var field in (item["UserFields"] as JsonArray ?? []).OfType<JsonObject>()) Store.Reference(field["FieldRef"], "FieldRef");
         return item;
     }
 }

@@ -65,6 +65,7 @@ public static class MasterData
         entry["Created"] = Store.Now();
         entry["Modified"] = Store.Now();
         call.Store.Table(kind.Table)[id] = entry;
+        if (kind.Table == "Filters") AdministrationMethods.PlaceFirst(call.Store, entry);
         return id;
     }
 

@@ -11,7 +11,7 @@ namespace Greyhound.Backend;
 public sealed class Store
 {
     private readonly Dictionary<string, SortedDictionary<long, JsonObject>> tables = new(StringComparer.OrdinalIgnoreCase);
-    private readonly Dictionary<(string Table, long Id), long> locks = [];
+    private readonly Dictionary<(string Table, long Id), (long Owner, int Count)> locks = [];
     private long lastId;
 
     public object Sync { get; } = new();
@@ -74,31 +74,34 @@ public sealed class Store
         return copy;
     }
 
-    /// <summary>Takes the lock for the user; another user's lock is a 409, the owner's own lock is fine.</summary>
+    /// <summary>Takes the lock for the user; another user's lock is a 409, the owner's locks nest (each one counts up).</summary>
     public void Lock(string table, long id, long userId, string what)
     {
         Get(table, id, what);
         RequireUnlockedFor(table, id, userId, what);
-        locks[(table.ToLowerInvariant(), id)] = userId;
+        var key = (table.ToLowerInvariant(), id);
+        locks[key] = (userId, (locks.TryGetValue(key, out var held) ? held.Count : 0) + 1);
     }
 
-    /// <summary>Releases the lock; an unlocked entity stays unlocked. Another user's lock is a 409.</summary>
+    /// <summary>Counts the owner's lock down, free at zero; an unlocked entity stays unlocked. Another user's lock is a 409.</summary>
     public void Unlock(string table, long id, long userId, string what)
     {
         RequireUnlockedFor(table, id, userId, what);
-        locks.Remove((table.ToLowerInvariant(), id));
+        var key = (table.ToLowerInvariant(), id);
+        if (locks.TryGetValue(key, out var held) && held.Count > 1) locks[key] = (held.Owner, held.Count - 1);
+        else locks.Remove(key);
     }
 
     /// <summary>A write is refused while another user holds the lock.</summary>
     public void RequireUnlockedFor(string table, long id, long userId, string what)
     {
-        if (locks.TryGetValue((table.ToLowerInvariant(), id), out var owner) && owner != userId)
-            throw BackendError.Conflict($"{what} {id} is locked by {User(owner)["Username"]}.");
+        if (locks.TryGetValue((table.ToLowerInvariant(), id), out var held) && held.Owner != userId)
+            throw BackendError.Conflict($"{what} {id} is locked by {User(held.Owner)["Username"]}.");
     }
 
     public JsonObject LockData(string table, long id) =>
-        locks.TryGetValue((table.ToLowerInvariant(), id), out var owner)
-            ? new JsonObject { ["LockState"] = 1, ["UserRef"] = owner, ["UserName"] = User(owner)["Username"]?.DeepClone() }
+        locks.TryGetValue((table.ToLowerInvariant(), id), out var held)
+            ? new JsonObject { ["LockState"] = 1, ["UserRef"] = held.Owner, ["UserName"] = User(held.Owner)["Username"]?.DeepClone() }
             : new JsonObject { ["LockState"] = 0, ["UserRef"] = 0, ["UserName"] = null };
 
     public void Forget(string table, long id)

@@ -90,7 +90,7 @@ public sealed class AdministrationTests(StandIn standIn) : IClassFixture<StandIn
         Assert.Equal("Projekt", first.GetProperty("userfield_conditions")[0].GetProperty("field").GetProperty("name").GetString());
         Status(Composition.Json(await tools.CreateFilter("offene rechnungen")), "duplicate");
 
-        var second = Composition.Json(await tools.CreateFilter("Eskalationen", position: Arg("first")));
+        var second = Composition.Json(await tools.CreateFilter("Eskalationen"));
         Status(second, "created");
         Assert.Equal(1, second.GetProperty("position").GetProperty("Position").GetInt32());
         var moved = Composition.Json(await tools.UpdateFilter(Arg("Offene Rechnungen"), states: ["open"], position: Arg(new { before = "Eskalationen" })));

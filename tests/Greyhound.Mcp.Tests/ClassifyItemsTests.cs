@@ -84,6 +84,8 @@ public sealed class ClassifyItemsTests(StandIn standIn) : IClassFixture<StandIn>
         var locks = erika.Tool<LockCapabilityTools>();
 
         Assert.True(Ok(await locks.LockItem(a)).GetProperty("locked").GetBoolean());
+        // The setter's own lock and unlock nest inside lock_item's, so the item stays locked.
+        Ok(await erika.Tool<ClassificationCapabilityTools>().SetItemState("question", item_id: a));
         Assert.Contains("locked by erika.muster", Error(await max.Tool<ClassificationCapabilityTools>().SetItemState("done", item_id: a)));
         Assert.Contains("locked by erika.muster", Error(await max.Tool<MetadataCapabilityTools>().AddRemark(a, "Gesehen")));
         Assert.Contains("locked by erika.muster", Error(await max.Tool<LockCapabilityTools>().LockItem(a)));

@@ -43,6 +43,11 @@ public sealed class ComposeTests(StandIn standIn) : IClassFixture<StandIn>
         Assert.True(updated.GetProperty("body_verified").GetBoolean());
         plain = Item(plainId);
         Assert.Equal(("Neuer Betreff", "Neuer Text", "kunde@example.com"), (plain["Subject"]!.ToString(), plain["ViewData"]!.ToString(), plain["Recipients"]![0]!["Text"]!.ToString()));
+        // A source write is checked against the rendered view: visible text verifies, an empty body does not.
+        Assert.True(Composition.Json(await compose.UpdateDraft(plainId, source_html: "<html><body><p>Quelle</p></body></html>")).GetProperty("body_verified").GetBoolean());
+        Assert.True(Composition.Json(await compose.UpdateDraft(plainId, source_html: "<html><body></body></html>")).GetProperty("rendered_view_empty").GetBoolean());
+        Assert.Contains("FieldRef", Composition.Json(await compose.CreateItem("email", "Feld", Json($"{group}"), draft: true,
+            user_fields: new Dictionary<string, string> { ["Unbekannt"] = "x" })).GetProperty("message").GetString());
     }
 
     [Fact]
@@ -93,9 +98,6 @@ public sealed class ComposeTests(StandIn standIn) : IClassFixture<StandIn>
         var note = Item(noteId);
         Assert.Equal(("Notiz neu", "Zweiter Stand"), (note["Subject"]!.ToString(), note["Properties"]!["Note"]!["ViewData"]!.ToString()));
 
-        // The backend's delete moves an item to the trash first; a trashed item is then removed.
-        Assert.True(Composition.Json(await compose.DeleteItemPermanent(noteId)).GetProperty("ok").GetBoolean());
-        Assert.Equal(2L, (long)Item(noteId)["Flags"]! & 2);
         Assert.True(Composition.Json(await compose.DeleteItemPermanent(noteId)).GetProperty("ok").GetBoolean());
         lock (standIn.Store.Sync) Assert.False(standIn.Store.Table("Items").ContainsKey(noteId));
     }

@@ -56,6 +56,6 @@ public sealed class ContactTests(StandIn standIn) : IClassFixture<StandIn>
 
         Assert.Contains($"Item {mail} is not a contact", Composition.Json(await contacts.UpdateContact(mail, company: "X")).GetProperty("message").GetString());
         var deleted = Composition.Json(await contacts.DeleteContact(contact));
-        Assert.True(deleted.GetProperty("moved_to_trash").GetBoolean());
+        Assert.True(deleted.GetProperty("permanently_deleted").GetBoolean());
     }
 }
