@@ -148,7 +148,7 @@ public static class ReadResponseMapper
     {
         if (item.GetValueOrDefault("Properties") is not IReadOnlyDictionary<string, object?> properties)
             return null;
-        var specific = properties.FirstOrDefault(entry => string.Equals(entry.Key, kind, StringComparison.OrdinalIgnoreCase))
+        var specific = properties.FirstOrDefault(entry => string.Equals(entry.Key, kind == "file" ? "Files" : kind, StringComparison.OrdinalIgnoreCase))
             .Value as IReadOnlyDictionary<string, object?>;
         return specific?.GetValueOrDefault("EditorData")?.ToString();
     }

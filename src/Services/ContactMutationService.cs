@@ -471,10 +471,10 @@ public sealed class ContactMutationService
       // existing.
       return outcome.Count == 0 || outcome.ContainsKey("error") || !outcome.ContainsKey("Kind") ? null : outcome;
     }
-    catch (Exception)
+    catch (HttpRequestException exception) when (exception.StatusCode == System.Net.HttpStatusCode.NotFound)
     {
-      // A read that throws is reported as gone, the same as a not-found answer, which yields
-      // permanently_deleted true.
+      // A not-found answer is reported as gone, which yields permanently_deleted true. Any other
+      // failure (a timeout, a network error, cancellation) propagates, since it proves nothing.
       return null;
     }
   }

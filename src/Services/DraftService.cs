@@ -156,7 +156,7 @@ public sealed class DraftService(IDraftClient draftClient, IItemLockClient lockC
         }
         finally
         {
-            _ = await _lockClient.Item.UnlockAsync(request.ItemId, cancellationToken).AsDictionaryAsync();
+            _ = await _lockClient.Item.UnlockAsync(request.ItemId, CancellationToken.None).AsDictionaryAsync();
         }
     }
 

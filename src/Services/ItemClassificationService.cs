@@ -260,7 +260,7 @@ public sealed class ItemClassificationService
                     // Unlocking runs even when the operation throws. A failure while unlocking
                     // also ends up in the catch and is returned as an error result.
                     await BackendResponse.AsDictionaryAsync<object>(
-                        _lockClient.Item.UnlockAsync(itemIds[0], cancellationToken));
+                        _lockClient.Item.UnlockAsync(itemIds[0], CancellationToken.None));
                 }
             }
 
@@ -273,7 +273,7 @@ public sealed class ItemClassificationService
             finally
             {
                 await BackendResponse.AsDictionaryAsync<object>(
-                    _lockClient.Item.UnlockListAsync(itemIds, cancellationToken));
+                    _lockClient.Item.UnlockListAsync(itemIds, CancellationToken.None));
             }
         }
         catch (Exception ex)

@@ -53,7 +53,7 @@ public sealed class ItemContentService(IItemContentClient client, IItemLockClien
             }
             finally
             {
-                _ = await lockClient.Item.UnlockAsync(itemId, cancellationToken).AsDictionaryAsync();
+                _ = await lockClient.Item.UnlockAsync(itemId, CancellationToken.None).AsDictionaryAsync();
             }
         }
         catch (Exception ex)

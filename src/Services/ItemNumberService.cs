@@ -57,7 +57,7 @@ public sealed class ItemNumberService
       }
       finally
       {
-        await BackendResponse.AsDictionaryAsync(_locks.Item.UnlockAsync(itemIds[0], cancellationToken));
+        await BackendResponse.AsDictionaryAsync(_locks.Item.UnlockAsync(itemIds[0], CancellationToken.None));
       }
     }
     else
@@ -71,7 +71,7 @@ public sealed class ItemNumberService
       }
       finally
       {
-        await BackendResponse.AsDictionaryAsync(_locks.Item.UnlockListAsync(itemIds, cancellationToken));
+        await BackendResponse.AsDictionaryAsync(_locks.Item.UnlockListAsync(itemIds, CancellationToken.None));
       }
     }
 

@@ -55,14 +55,14 @@ namespace Greyhound.Mcp.Services
                 await BackendResponse.AsDictionaryAsync(lockClient.Item.LockAsync(itemIds[0], cancellationToken));
                 try
                 {
-                    // The operation receives no cancellation token; only the lock calls do.
+                    // The operation receives no cancellation token; only the lock call does.
                     return await singleOperation(itemIds[0]);
                 }
                 finally
                 {
                     // The unlock runs even when the operation throws. An unlock failure here
                     // replaces the operation's result or exception.
-                    await BackendResponse.AsDictionaryAsync(lockClient.Item.UnlockAsync(itemIds[0], cancellationToken));
+                    await BackendResponse.AsDictionaryAsync(lockClient.Item.UnlockAsync(itemIds[0], CancellationToken.None));
                 }
             }
             await BackendResponse.AsDictionaryAsync(lockClient.Item.LockListAsync(itemIds, cancellationToken));
@@ -73,7 +73,7 @@ namespace Greyhound.Mcp.Services
             finally
             {
                 // Releases exactly the list that was locked.
-                await BackendResponse.AsDictionaryAsync(lockClient.Item.UnlockListAsync(itemIds, cancellationToken));
+                await BackendResponse.AsDictionaryAsync(lockClient.Item.UnlockListAsync(itemIds, CancellationToken.None));
             }
         }
     }

@@ -122,13 +122,13 @@ public sealed class StartupCatalogLoader(IStartupCatalogClient client, Reference
         var name = field.TryGetProperty("Name", out var value) ? value.ToString() : string.Empty;
         var description = field.TryGetProperty("Description", out var descriptionValue) ? descriptionValue.ToString() : null;
         // A missing or non-integer DataType falls back to 8.
-        var dataType = field.TryGetProperty("DataType", out var dataTypeValue) && dataTypeValue.TryGetInt32(out var parsedDataType)
+        var dataType = field.TryGetProperty("DataType", out var dataTypeValue) && dataTypeValue.ValueKind == JsonValueKind.Number && dataTypeValue.TryGetInt32(out var parsedDataType)
             ? parsedDataType
             : 8;
         // Only a JSON true literal counts. The string "true" or a missing value gives false.
         var readOnly = field.TryGetProperty("ReadOnly", out var readOnlyValue) && readOnlyValue.ValueKind == JsonValueKind.True;
         // A missing or non-integer Protects becomes 0.
-        var protects = field.TryGetProperty("Protects", out var protectsValue) && protectsValue.TryGetInt32(out var parsedProtects)
+        var protects = field.TryGetProperty("Protects", out var protectsValue) && protectsValue.ValueKind == JsonValueKind.Number && protectsValue.TryGetInt32(out var parsedProtects)
             ? parsedProtects
             : 0;
 
