@@ -4,7 +4,7 @@ namespace Greyhound.Mcp.Server;
 
 /// <summary>
 ///     Two independent gates on tool *execution* (discovery stays unaffected):
-///     ReadOnly mode and the send opt-in (GREYHOUND_ALLOW_SEND, design §10).
+///     ReadOnly mode and the send opt-in (GREYHOUND_ALLOW_SEND).
 /// </summary>
 public sealed class ToolAccessPolicy
 {

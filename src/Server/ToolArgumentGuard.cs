@@ -5,11 +5,9 @@ namespace Greyhound.Mcp.Server;
 
 /// <summary>
 ///     Rejects unknown arguments on config tools. Without this guard, a tool
-///     invocation with a parameter the server does not know anymore (e.g. a
-///     skin tool carrying the removed <c>device_id_or_name</c>) was invoked
-///     with all known parameters defaultable — the unknown one was silently
-///     ignored and the tool scanned the active device instead of the
-///     requested one.
+///     invocation with a parameter the server does not know anymore was
+///     invoked with all known parameters defaultable — the unknown one was
+///     silently ignored.
 /// </summary>
 public static class ToolArgumentGuard
 {

@@ -10,7 +10,7 @@ namespace Greyhound.Mcp.Server;
 
 /// <summary>
 ///     Single source of truth for the set of GREYHOUND MCP tools and their
-///     contract attributes (local MCP contract — verified, not inferred).
+///     contract attributes.
 ///     Tools flagged as Send form the opt-in send group (GREYHOUND_ALLOW_SEND).
 /// </summary>
 public sealed record ToolContract(

@@ -47,7 +47,7 @@ public sealed class AttachmentService : IAttachmentService
             return new() { ["id"] = id, ["filename"] = fileName, ["content_type"] = contentType, ["size_bytes"] = download.Bytes.Length, ["local_path"] = fullPath };
         }
 
-        // MCP tools are request/response responses. Never inline large archives as base64: that
+        // MCP tools are request/response. Never inline large archives as base64: that
         // can exhaust memory/context. Configure GREYHOUND_MCP_DOWNLOAD_DIR to enable local saving.
         if (allowLargeInline || download.Bytes.Length <= MaxInlineDownloadBytes)
             return new() { ["id"] = id, ["filename"] = fileName, ["content_type"] = contentType, ["size_bytes"] = download.Bytes.Length, ["base64"] = Convert.ToBase64String(download.Bytes) };

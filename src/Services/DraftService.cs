@@ -108,7 +108,7 @@ public sealed class DraftService(IDraftClient draftClient, IItemLockClient lockC
             if ((request.BodyHtml is not null || request.BodyText is not null || request.SourceHtml is not null) && !response.ContainsKey("error"))
             {
                 // Der Editorinhalt reicht nicht: Bleibt der angezeigte Archiv-/Vorschaubody leer, ist der
-                // Entwurf unvollstaendig (Grundsatz 6). Ein Quell-Schreibzugriff prueft den
+                // Entwurf unvollstaendig. Ein Quell-Schreibzugriff prueft den
                 // gerenderten Body der Quellart, ohne verbatim gespeicherte Scripts oder Platzhalter als
                 // leere Antwort zu werten.
                 // Die Pruefung gilt nur im Erfolgsfall: Ein Fehler-Envelope traegt keinen Body und ist
@@ -245,7 +245,7 @@ public sealed class DraftService(IDraftClient draftClient, IItemLockClient lockC
     }
 
     /// <summary>
-    /// Prüft nach dem Schreiben, ob das Backend den Body des Entwurfs gespeichert hat (Grundsatz 6). Gibt
+    /// Prüft nach dem Schreiben, ob das Backend den Body des Entwurfs gespeichert hat. Gibt
     /// <c>null</c> zurück, wenn das Item nicht gelesen werden kann; das zweite Element meldet,
     /// daß der Editorinhalt zwar ankam, aber keine sichtbare Archiv-/Vorschaufassung vorliegt.
     /// Ein Quell-Schreibzugriff prüft den gerenderten Body der Quellart, ohne verbatim gespeicherte

@@ -6,10 +6,9 @@ namespace Greyhound.Mcp.Services;
 
 /// <summary>
 /// Turns a string-valued parameter into bits of an API bit mask, by visible name — for example the
-/// <c>--delete</c> value <c>PropertySet, PropertyGet</c>.
+/// <c>kinds</c> value <c>email, note</c>.
 ///
-/// The mapping is fixed by the legacy macro system
-/// (ScriptSystem.Script.PackageLibrary.Script_Atom_InstQualType), so the mapping is part of the
+/// The name/bit pairs mirror the backend's masks, so the mapping is part of the
 /// contract and must not be reordered.
 /// </summary>
 public sealed class FlagSet(string parameter, params (string Name, long Value)[] values)

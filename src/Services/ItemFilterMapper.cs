@@ -4,10 +4,10 @@ using System.Globalization;
 namespace Greyhound.Mcp.Services;
 
 /// <summary>
-/// Converts MCP names into server ids and expands list filters into a complete search mask (P1.2).
+/// Converts MCP names into server ids and expands list filters into a complete search mask.
 ///
 /// Kept as a pure function (no I/O, no logging magic) so that it can be unit-tested against the
-/// flag constants defined by TopSearchFilter.
+/// backend's search flag constants.
 /// </summary>
 public static class ItemFilterMapper
 {
@@ -31,9 +31,9 @@ public static class ItemFilterMapper
     };
 
     /// <summary>
-    /// Builds a complete BackendSearch-IDictionary (with English SearchRequest keys as its contract).
+    /// Builds a complete backend search dictionary (its English keys are the contract).
     ///
-    /// The critical detail of P1.2: setting "Kinds" replaces the server's default mask completely,
+    /// The critical detail: setting "Kinds" replaces the server's default mask completely,
     /// so only the names the caller gave become bits.
     /// </summary>
     public static IReadOnlyDictionary<string, object> ToBackendFilter(ItemFilter filter, ReferenceCatalogAccessor catalog = null)
@@ -234,7 +234,7 @@ public static class ItemFilterMapper
 
 /// <summary>
 /// Translation of "scope the search to these fields" into the
-/// SearchRequest.SearchFields bit mask (bits 1/2/4/8/16/32/64).
+/// backend's SearchFields bit mask (bits 1/2/4/8/16/32/64).
 /// </summary>
 /// <remarks>
 /// Names, not raw numbers, are the MCP-facing contract. Total mask 127 = search in all fields.

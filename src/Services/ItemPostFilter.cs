@@ -1,7 +1,7 @@
 namespace Greyhound.Mcp.Services;
 
 /// <summary>
-/// Client-side filter criteria gReXPostItems cannot push down: recipient count
+/// Client-side filter criteria the backend search cannot push down: recipient count
 /// and attachment MIME type. Built once per request from the tool arguments; a
 /// filter with nothing set (<see cref="From"/> returning null) skips the body
 /// projection request entirely.
@@ -111,7 +111,7 @@ internal sealed class ItemPostFilter
     /// Matches one content-type pattern against an attachment, accepting either
     /// a MIME pattern (<c>image/*</c>, exact <c>audio/webm</c>) or a file
     /// extension (<c>.pdf</c>, <c>pdf</c>). Parameters after <c>;</c> in the
-    /// stored content_type value are ignored. REXML reports every DIF-format
+    /// stored content_type value are ignored. The backend reports every DIF-format
     /// pixmap body part as <c>image/x-dif</c> (the screenshot-editor format),
     /// regardless of the embedded file's true type; such parts are excluded.
     /// </summary>

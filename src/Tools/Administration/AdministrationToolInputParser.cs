@@ -11,7 +11,7 @@ namespace Greyhound.Mcp.Tools.Administration;
 /// </summary>
 static class AdministrationToolInputParser
 {
-    /// <summary>Group references plain (one as-is weight entry) or as { group, default_for } — the template editor's shape.</summary>
+    /// <summary>Group references, plain (taken as-is) or as { group, default_for } — the template editor's shape.</summary>
     public static GroupAssignment[]? GroupAssignments(JsonElement[]? values, string parameterName) =>
         values?.Select(value => GroupAssignment(value, parameterName)).ToArray();
 

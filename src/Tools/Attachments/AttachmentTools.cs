@@ -4,7 +4,7 @@ using System.ComponentModel;
 
 namespace Greyhound.Mcp.Tools.Attachments;
 
-/// <summary>SUP-11/SUP-12: Anhang-Download, Brief/Fax als PDF, .eml-Download, Thumbnails.</summary>
+/// <summary>Anhang-Download, Brief/Fax als PDF, .eml-Download, Thumbnails.</summary>
 [McpServerToolType]
 public sealed class AttachmentCapabilityTools
 {

@@ -379,7 +379,7 @@ Wichtig: Diese Card-Optik gilt für list_items, get_item, get_thread, list_corre
 
     /// <summary>
     /// Schneller Pulscheck pro Vorgang: letztes Aktivitäts-Datum, ohne den
-    /// ganzen Thread zu laden. Ideal als erste Sägung bei "wo gab's neue
+    /// ganzen Thread zu laden. Ideal als erste Sichtung bei "wo gab's neue
     /// Aktivität?"-Auswertungen.
     /// </summary>
     [McpServerTool(Name = "get_thread_last_modified")]
