@@ -26,8 +26,8 @@ public sealed class DeepLinkBuilder {
   public string Thread(string number) => Search(number);
   private string BuildBaseUrl() {
     // Any trailing slashes collapse to one, so the query flag lands before the hash.
-    var b = _baseUrl.TrimEnd('/') + "/";
+    var baseUrl = _baseUrl.TrimEnd('/') + "/";
     // Internal mode appends the `?demo` flag to the base URL.
-    return _internal ? b + "?demo" : b;
+    return _internal ? baseUrl + "?demo" : baseUrl;
   }
 }

@@ -104,7 +104,7 @@ public static class ReadResponseMapper
         // never returns null.
         if (TryLong(item, "ID", out var id))
             result["deeplink"] = new DeepLinkBuilder(publicUrl, internalMode).Item(id, (string)result["kind"]!,
-                TryInt(item, "State"), Text(item, "Subject"));
+                IntValue(item, "State"), Text(item, "Subject"));
         // Runs last so catalog labels overwrite the plain names copied from the item. Names stay
         // as they are when there is no catalog or no matching reference.
         ApplyCatalogLabels(result, catalog);
@@ -455,11 +455,11 @@ public static class ReadResponseMapper
     /// </summary>
     private static string EnumValue(IReadOnlyDictionary<string, object?> item, string key, string[] values, string fallback)
     {
-        var value = TryInt(item, key);
+        var value = IntValue(item, key);
         return value >= 0 && value < values.Length ? values[value] : fallback;
     }
 
-    private static int TryInt(IReadOnlyDictionary<string, object?> item, string key)
+    private static int IntValue(IReadOnlyDictionary<string, object?> item, string key)
     {
         return int.TryParse(Convert.ToString(Value(item, key), CultureInfo.InvariantCulture), NumberStyles.Integer, CultureInfo.InvariantCulture, out var value) ? value : 0;
     }

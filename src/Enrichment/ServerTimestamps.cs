@@ -7,9 +7,9 @@ public static class ServerTimestamps
         zone ??= TimeZoneInfo.Local;
         // Server seconds carry the zone's wall-clock time, not UTC. For example, 12:00 "UTC" read
         // in a +02:00 zone becomes 12:00+02:00.
-        var utc = DateTime.SpecifyKind(
+        var wall = DateTime.SpecifyKind(
             DateTimeOffset.FromUnixTimeSeconds(seconds).UtcDateTime, DateTimeKind.Unspecified);
-        return new DateTimeOffset(utc, zone.GetUtcOffset(utc));
+        return new DateTimeOffset(wall, zone.GetUtcOffset(wall));
     }
 
     public static long ToServerSeconds(DateTimeOffset value, TimeZoneInfo? zone = null)

@@ -55,11 +55,11 @@ public sealed partial record ContentParts(string? Html, string? Text)
         var visible = InvisibleMarkup().Replace(html, string.Empty);
         // Source line breaks do not render, so all whitespace collapses to a space. Newlines then
         // come only from the markup below.
-        var lineBroken = Whitespace().Replace(visible, " ");
+        var oneLine = Whitespace().Replace(visible, " ");
         // An opening <li> becomes a dash, and its closing </li> supplies the newline.
         // "<ul><li>A</li><li>B</li></ul>" ends as "- A\r\n- B".
-        var lineEnded = ListItem().Replace(lineBroken, "- ");
-        var breaks = LineEnd().Replace(lineEnded, "\n");
+        var dashed = ListItem().Replace(oneLine, "- ");
+        var breaks = LineEnd().Replace(dashed, "\n");
         // Tags are stripped before decoding, so "&lt;b&gt;" survives as a literal "<b>" instead of
         // being removed as a tag.
         var tagless = Tag().Replace(breaks, string.Empty);

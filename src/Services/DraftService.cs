@@ -223,8 +223,8 @@ public sealed class DraftService(IDraftClient draftClient, IItemLockClient lockC
         {
             // The editor gets the built HTML, while the rendered view keeps the HTML exactly as
             // passed.
-            var sanitized = BackendItemPayload.BuildEditorHtml(bodyHtml);
-            section["EditorData"] = sanitized;
+            var editorHtml = BackendItemPayload.BuildEditorHtml(bodyHtml);
+            section["EditorData"] = editorHtml;
             // Gerenderte Body-Ansicht (Archiv-Body) aus dem uebergebenen HTML
             section["ViewData"] = bodyHtml;
             merged["ViewData"] = bodyHtml;

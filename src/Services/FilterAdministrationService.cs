@@ -268,9 +268,9 @@ public sealed class FilterAdministrationService
 
             // Read after the lock is released so that the not-applied check sees what the backend
             // kept.
-            var stored1 = await BackendResponse.AsDictionaryAsync(
+            var after = await BackendResponse.AsDictionaryAsync(
                 _client.Filter.GetAsync(id, cancellationToken));
-            var notApplied = MasterDataPayload.NotApplied(criteriaChanges, stored1, FieldName);
+            var notApplied = MasterDataPayload.NotApplied(criteriaChanges, after, FieldName);
 
             if (position is not null)
             {
@@ -287,7 +287,7 @@ public sealed class FilterAdministrationService
 
             var result = new Dictionary<string, object?>(
                 await WithPositionAsync(
-                    Describe("updated", id, stored1, references), id, parentRef, cancellationToken))
+                    Describe("updated", id, after, references), id, parentRef, cancellationToken))
             {
                 // Several backend keys map to one field name (GroupRefs and LoadGroups both give
                 // "groups"), hence Distinct.

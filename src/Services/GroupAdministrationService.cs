@@ -50,28 +50,28 @@ namespace Greyhound.Mcp.Services
                 // list to choose from, and nothing has been created yet.
                 if (categoryRefs is null)
                     return MasterDataResults.NeedCategories("group", categoryEntries);
-                var member = fields.ToChanges();
-                member["Name"] = name.Trim();
-                member["WorkSpace"] = 0;
-                member["CategoryRefs"] = categoryRefs;
+                var changes = fields.ToChanges();
+                changes["Name"] = name.Trim();
+                changes["WorkSpace"] = 0;
+                changes["CategoryRefs"] = categoryRefs;
                 if (parentRef is not null)
-                    member["ParentRef"] = parentRef;
-                var returned = await BackendResponse.AsDictionaryAsync(_client.Group.NewAsync(BackendResponse.AsApiPayload(member), cancellationToken));
+                    changes["ParentRef"] = parentRef;
+                var returned = await BackendResponse.AsDictionaryAsync(_client.Group.NewAsync(BackendResponse.AsApiPayload(changes), cancellationToken));
                 // If the create response has no ID, the new group is found by comparing the list
                 // from before the create with a fresh one, by name and parent. If that also fails,
                 // the exception is turned into an error result by the catch below.
-                var identified = MasterDataPayload.Id(returned) ?? MasterDataReferences.FindCreated(groups, await ListGroupsAsync(cancellationToken), name, parentRef)
+                var id = MasterDataPayload.Id(returned) ?? MasterDataReferences.FindCreated(groups, await ListGroupsAsync(cancellationToken), name, parentRef)
                     ?? throw new InvalidOperationException("GREYHOUND accepted the group creation but returned no ID and the new group could not be found in the refreshed list.");
-                var created = await BackendResponse.AsDictionaryAsync(_client.Group.GetAsync(identified, cancellationToken));
+                var created = await BackendResponse.AsDictionaryAsync(_client.Group.GetAsync(id, cancellationToken));
                 // The snapshot is reloaded before the field check, so it includes the new group
                 // even when the result reports fields that were not applied.
                 await _catalogLoader.LoadGroupsAsync(cancellationToken);
                 // Compares the values sent with the stored record. Differences are reported under
                 // tool field names while the group still exists.
-                var notApplied = MasterDataPayload.NotAppliedOnCreate(member, created, FieldName);
+                var notApplied = MasterDataPayload.NotAppliedOnCreate(changes, created, FieldName);
                 if (notApplied.Length > 0)
-                    return MasterDataResults.CreatedIncomplete("create_group", Label, identified, notApplied);
-                return Describe("created", identified, created);
+                    return MasterDataResults.CreatedIncomplete("create_group", Label, id, notApplied);
+                return Describe("created", id, created);
             }
             catch (Exception exception)
             {
@@ -123,8 +123,8 @@ namespace Greyhound.Mcp.Services
                 // fail the update; it comes back as a warning.
                 var unlockError = await _groupLock.EditAsync(id, async () =>
                 {
-                    var current = await BackendResponse.AsDictionaryAsync(_client.Group.GetAsync(id, cancellationToken));
-                    await _client.Group.PutAsync(BackendResponse.AsApiPayload(MasterDataPayload.Merge(current, changes, ReadOnlyFields)), cancellationToken);
+                    var stored = await BackendResponse.AsDictionaryAsync(_client.Group.GetAsync(id, cancellationToken));
+                    await _client.Group.PutAsync(BackendResponse.AsApiPayload(MasterDataPayload.Merge(stored, changes, ReadOnlyFields)), cancellationToken);
                 });
                 // Re-read after the lock is released to see what the backend actually kept.
                 var after = await BackendResponse.AsDictionaryAsync(_client.Group.GetAsync(id, cancellationToken));

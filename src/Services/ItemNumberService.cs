@@ -38,10 +38,10 @@ public sealed class ItemNumberService
 
     // A non-null result is the policy's refusal and is returned as the tool result. Validation
     // runs first, so bad arguments are rejected even for a denied tool.
-    var policy = ServiceExecutionRules.CheckPolicy(_policy, "set_item_task_number", false);
-    if (policy is not null)
+    var denied = ServiceExecutionRules.CheckPolicy(_policy, "set_item_task_number", false);
+    if (denied is not null)
     {
-      return policy;
+      return denied;
     }
 
     // The trimmed number is both sent and echoed back, so the caller sees the value that was sent.

@@ -657,7 +657,7 @@ public sealed class ReadService(
         IReadOnlyDictionary<string, object?>? contact
     )
     {
-        var history_offer = contact is null
+        var historyOffer = contact is null
             ? "A complete ContactRef history is available with mode='history' when a maintained contact is found."
             : "A complete ContactRef history is available with mode='history' for this maintained contact.";
         var items = page.Items.OrderBy(ChronologicalKey, StringComparer.Ordinal).Select(WithAddressSearch).ToArray();
@@ -667,7 +667,7 @@ public sealed class ReadService(
             ["query"] = query,
             ["searched"] = "address_field_fulltext",
             ["contact_found"] = contact,
-            ["history_offer"] = history_offer,
+            ["history_offer"] = historyOffer,
             ["count"] = page.Items.Count,
             ["truncated"] = page.Truncated,
             ["items"] = items,

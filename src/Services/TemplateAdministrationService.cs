@@ -143,11 +143,11 @@ public sealed class TemplateAdministrationService
             // Runs after Merge so these flags override whatever the default template carried. Only
             // create sets them, and only for parts that were supplied.
             KeepProvidedPartsAsGiven(payload, content);
-            var rpcId = await BackendResponse.AsDictionaryAsync(_client.Template.NewAsync(BackendResponse.AsApiPayload(payload), cancellationToken));
+            var response = await BackendResponse.AsDictionaryAsync(_client.Template.NewAsync(BackendResponse.AsApiPayload(payload), cancellationToken));
             // If New returns no ID, the lists before and after creation are compared by name. The
             // exception is thrown after the backend accepted the create, so the template may exist
             // anyway.
-            var id = MasterDataPayload.Id(rpcId) ??
+            var id = MasterDataPayload.Id(response) ??
                      MasterDataReferences.FindCreated(templates, await ListTemplateEntriesAsync(cancellationToken), name)
                      ?? throw new InvalidOperationException("GREYHOUND accepted the template creation but returned no ID and the new template could not be found in the refreshed list.");
             var created = await BackendResponse.AsDictionaryAsync(_client.Template.GetAsync(id, cancellationToken));
@@ -403,9 +403,9 @@ public sealed class TemplateAdministrationService
         }
 
         // HTML and text both come from the one supplied value, so the two stay consistent.
-        var same = ContentParts.From(value);
-        changes[$"{part}HtmlData"] = same.Html;
-        changes[$"{part}TextData"] = same.Text;
+        var parts = ContentParts.From(value);
+        changes[$"{part}HtmlData"] = parts.Html;
+        changes[$"{part}TextData"] = parts.Text;
     }
 
     /// <summary>Fasst Kennung, Name, Nutzungsarten und Gruppen einer Vorlage zusammen.</summary>
