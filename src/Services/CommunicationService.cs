@@ -217,7 +217,7 @@ public sealed class CommunicationService
                 // form; 8192 is then ORed in so the waiting and unsent bits from SendFlags
                 // survive. It is added only when the kind has a body property.
                 long currentFlags = item.TryGetValue("Flags", out object? existingFlags) && long.TryParse(existingFlags?.ToString(), out long parsed) ? parsed : 0L;
-                item["Flags"] = currentFlags | 8192L;
+                item["Flags"] = currentFlags | BackendItemPayload.UseHtmlFlag;
             }
         }
         return item;

@@ -5,6 +5,7 @@ using System.Text.Json;
 using System.Text.Json.Nodes;
 using Greyhound.Mcp.Client;
 using Greyhound.Mcp.Enrichment;
+using Greyhound.Mcp.GreyhoundLib.Items;
 using Greyhound.Mcp.Server;
 
 /// <summary>Handles contact creation, update, and deletion.</summary>
@@ -44,9 +45,9 @@ public sealed class ContactMutationService
       // Kind 8 is the value EnsureContact requires for update and delete.
       var itemValues = new Dictionary<string, object?>(StringComparer.Ordinal)
       {
-        ["Kind"] = 8,
-        ["State"] = 1,
-        ["Priority"] = 2,
+        ["Kind"] = (int)RpcItemKind.Contact,
+        ["State"] = (int)RpcItemState.New,
+        ["Priority"] = (int)RpcItemPriority.Normal,
         ["GroupRef"] = groupId,
         ["Subject"] = subject,
         ["Properties"] = new Dictionary<string, object?> { ["Contact"] = contact }

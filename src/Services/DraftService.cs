@@ -1,5 +1,6 @@
 using Greyhound.Mcp.Client;
 using Greyhound.Mcp.Enrichment;
+using Greyhound.Mcp.GreyhoundLib.Items;
 using Greyhound.Mcp.Server;
 
 namespace Greyhound.Mcp.Services;
@@ -47,7 +48,7 @@ public sealed class DraftService(IDraftClient draftClient, IItemLockClient lockC
             var item = await _client.Item.GetAsync(request.ItemId, markAsReading: false, cancellationToken).AsNormalizedDictionaryAsync();
             // A missing or non-numeric State fails TryState and is rejected the same way as any
             // State other than 6.
-            if (!TryState(item, out var state) || state != 6)
+            if (!TryState(item, out var state) || state != (int)RpcItemState.Draft)
                 return ErrorPayloads.General("update_draft", $"Item {request.ItemId} ist kein Entwurf und kann nicht mit update_draft geändert werden.",
                     "Nur Items mit Status draft können mit update_draft geändert werden.");
 
@@ -198,7 +199,7 @@ public sealed class DraftService(IDraftClient draftClient, IItemLockClient lockC
         // A missing or non-numeric Flags value counts as 0. For example, "3" becomes 8195, and a
         // value that already has 8192 set stays unchanged.
         var flags = merged.TryGetValue("Flags", out var raw) && long.TryParse(raw?.ToString(), out var parsed) ? parsed : 0;
-        merged["Flags"] = flags | 8192;
+        merged["Flags"] = flags | BackendItemPayload.UseHtmlFlag;
     }
 
     /// <summary>

@@ -1,5 +1,6 @@
 using Greyhound.Mcp.Client;
 using Greyhound.Mcp.Enrichment;
+using Greyhound.Mcp.GreyhoundLib.Items;
 using Greyhound.Mcp.Server;
 
 namespace Greyhound.Mcp.Services;
@@ -10,7 +11,7 @@ namespace Greyhound.Mcp.Services;
 /// </summary>
 public sealed class ItemContentService(IItemContentClient client, IItemLockClient lockClient, ToolAccessPolicy policy, ReferenceCatalogAccessor? catalog = null)
 {
-    private const int NoteKind = 7;
+    private const int NoteKind = (int)RpcItemKind.Note;
     private readonly ReferenceCatalogAccessor catalog = catalog ?? new ReferenceCatalogAccessor();
 
     public async Task<IReadOnlyDictionary<string, object?>> UpdateItemAsync(long itemId, string? subject, string? bodyHtml, string? bodyText, IReadOnlyDictionary<string, string>? userFields, CancellationToken cancellationToken = default)
@@ -30,7 +31,7 @@ public sealed class ItemContentService(IItemContentClient client, IItemLockClien
         {
             var item = await client.Item.GetAsync(itemId, markAsReading: false, cancellationToken).AsNormalizedDictionaryAsync();
             var kind = int.TryParse(item.GetValueOrDefault("Kind")?.ToString(), out var parsed) ? parsed : -1;
-            if (kind is >= 0 and <= 4)
+            if (kind is >= (int)RpcItemKind.Email and <= (int)RpcItemKind.Call)
                 return ErrorPayloads.Unsupported("update_item", $"Item {itemId} is a message item (email, fax, letter, message or call); message items cannot be changed after they were created.",
                     "Only drafts of message items can be changed, with update_draft.");
             if (kind != NoteKind)

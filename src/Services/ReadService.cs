@@ -110,10 +110,10 @@ public sealed class ReadService(
             var raw = await BackendResponse.RawAsync(client.Item.GetListAsync(
                 BackendResponse.AsApiPayload(ItemFilterMapper.ToBackendFilter(browse, catalog)),
                 ListValueMask.Compute(filter),
-                filter.IncludeRemarks ? 2 : 0,
+                filter.IncludeRemarks ? ListValueMask.Remarks : 0,
                 offset,
                 (int)filter.Order,
-                filter.OrderDescending ? 1 : 0,
+                (int)(filter.OrderDescending ? RpcItemOrderDirection.Descending : RpcItemOrderDirection.Ascending),
                 null,
                 cancellationToken
             ));
@@ -615,8 +615,8 @@ public sealed class ReadService(
             0,
             0,
             0,
-            11,
-            1,
+            (int)RpcItemOrderBy.Created,
+            (int)RpcItemOrderDirection.Descending,
             null,
             cancellationToken
         ));
@@ -710,8 +710,8 @@ public sealed class ReadService(
             0,
             0,
             0,
-            6,
-            0,
+            (int)RpcItemOrderBy.Subject,
+            (int)RpcItemOrderDirection.Ascending,
             Math.Max(1, limit),
             cancellationToken
         ));

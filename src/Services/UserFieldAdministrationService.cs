@@ -265,7 +265,7 @@ public sealed class UserFieldAdministrationService
     private static void KeepStoredIntegerType(Dictionary<string, object?> changes, IReadOnlyDictionary<string, object?>? stored)
     {
         var requested = changes.GetValueOrDefault("DataType");
-        if (requested is long requestedType && requestedType == 2 && MasterDataPayload.Number(stored, "DataType") == 1)
+        if (requested is long requestedType && requestedType == AdministrationValueLists.IntegerDataType && MasterDataPayload.Number(stored, "DataType") == AdministrationValueLists.LegacyIntegerDataType)
             changes.Remove("DataType");
     }
 
