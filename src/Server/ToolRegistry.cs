@@ -82,10 +82,9 @@ public static class ToolRegistry
             return Contracts;
         }
 
-        IReadOnlyList<ToolContract> visible = Contracts
+        return Contracts
             .Where(contract => !contract.Mutation)
             .ToArray();
-        return visible;
     }
 
     public static bool IsKnown(string name)

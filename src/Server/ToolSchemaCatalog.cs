@@ -106,7 +106,7 @@ public static class ToolSchemaCatalog
     private static JsonObject RecipientsRequiredFor(JsonObject condition) =>
         new()
         {
-            ["if"] = new JsonObject { ["properties"] = WithDraftFalse((JsonObject)condition) },
+            ["if"] = new JsonObject { ["properties"] = WithDraftFalse(condition) },
             ["then"] = new JsonObject { ["required"] = new JsonArray { (JsonNode)"recipients" } },
         };
 

@@ -152,7 +152,7 @@ public static class AdvancedFilterMapping
     /// </summary>
     private static object? DescribeRange<T>(T? min, T? max) where T : struct, IEquatable<T>
         => NullIfDefault(min) != null || NullIfDefault(max) != null
-            ? new { min = NullIfDefault(min), max = NullIfDefault(max) } as object
+            ? new { min = NullIfDefault(min), max = NullIfDefault(max) }
             : null;
 
     private static Dictionary<string, object>[] ToBackend(IReadOnlyList<UserFieldCondition> conditions, FilterUserFields userFields) => conditions

@@ -228,11 +228,10 @@ public static class BackendItemPayload
     // Encoding comes first so the inserted <br> tags are not escaped.
     var encoded = WebUtility.HtmlEncode(text);
     // \r\n is replaced before a lone \r or \n, so "a\r\nb" gives "a<br>b" rather than two breaks.
-    var withBreaks = encoded
+    return encoded
       .Replace("\r\n", "<br>", StringComparison.Ordinal)
       .Replace("\r", "<br>", StringComparison.Ordinal)
       .Replace("\n", "<br>", StringComparison.Ordinal);
-    return withBreaks;
   }
 
   /// <summary>

@@ -99,7 +99,7 @@ public sealed class ContactMutationService
       try
       {
         var current = await BackendResponse
-          .AsNormalizedDictionaryAsync<Greyhound.Mcp.GreyhoundLib.Items.RpcDetailedItem>(
+          .AsNormalizedDictionaryAsync<RpcDetailedItem>(
             this.contacts.Item.GetAsync(request.ContactId, markAsReading: false, cancellationToken));
         // Round-trips through JSON to get a mutable tree that can be edited and then sent with
         // PUT.
@@ -158,7 +158,7 @@ public sealed class ContactMutationService
       try
       {
         var current = await BackendResponse
-          .AsNormalizedDictionaryAsync<Greyhound.Mcp.GreyhoundLib.Items.RpcDetailedItem>(
+          .AsNormalizedDictionaryAsync<RpcDetailedItem>(
             this.contacts.Item.GetAsync(contactId, markAsReading: false, cancellationToken));
         // Verified before DeleteAsync, so an ID that points at another item kind is never deleted.
         // The throw still reaches the finally block.
@@ -466,7 +466,7 @@ public sealed class ContactMutationService
     try
     {
       var outcome = await BackendResponse
-        .AsNormalizedDictionaryAsync<Greyhound.Mcp.GreyhoundLib.Items.RpcDetailedItem>(
+        .AsNormalizedDictionaryAsync<RpcDetailedItem>(
           this.contacts.Item.GetAsync(contactId, markAsReading: false, cancellationToken));
       // An empty answer, an error answer or an item without Kind all count as the item no longer
       // existing.

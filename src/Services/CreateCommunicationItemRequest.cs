@@ -1,6 +1,5 @@
 using System.Text.Json;
 using System.Text.Json.Serialization;
-using Greyhound.Mcp.Services;
 
 namespace Greyhound.Mcp.Services;
 

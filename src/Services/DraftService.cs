@@ -56,12 +56,12 @@ public sealed class DraftService(IDraftClient draftClient, IItemLockClient lockC
             // names must match exactly in case.
             var merged = new Dictionary<string, object?>(item, StringComparer.Ordinal);
             Merge(merged, "Subject", request.Subject);
-            var resolvedGroup = request.Group is null ? null : Greyhound.Mcp.Services.ServiceExecutionRules.ResolveCatalogReference("group", request.Group, this.catalog);
+            var resolvedGroup = request.Group is null ? null : ServiceExecutionRules.ResolveCatalogReference("group", request.Group, this.catalog);
             // A blank topic is written as 0L, replacing the stored reference rather than leaving
             // it, and it also drops TopicName and TopicPath below.
             var resolvedTopic = request.Topic is null
                 ? null
-                : string.IsNullOrWhiteSpace(request.Topic.ToString()) ? 0L : Greyhound.Mcp.Services.ServiceExecutionRules.ResolveCatalogReference("topic", request.Topic, this.catalog);
+                : string.IsNullOrWhiteSpace(request.Topic.ToString()) ? 0L : ServiceExecutionRules.ResolveCatalogReference("topic", request.Topic, this.catalog);
             Merge(merged, "Recipients", BackendItemPayload.ToAddressList(request.Recipients));
             Merge(merged, "GroupRef", resolvedGroup);
             Merge(merged, "TopicRef", resolvedTopic);

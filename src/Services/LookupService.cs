@@ -123,8 +123,7 @@ public sealed class LookupService : ILookupService
 
   public async Task<object> ListUserFieldsAsync(CancellationToken cancellationToken = default)
   {
-    var response = await BackendResponse.AsDictionaryAsync<IReadOnlyList<RpcUserField>>(client.UserField.GetListAsync(cancellationToken));
-    return List(response, "user_fields", UserField);
+    return List(await BackendResponse.AsDictionaryAsync<IReadOnlyList<RpcUserField>>(client.UserField.GetListAsync(cancellationToken)), "user_fields", UserField);
   }
 
   public async Task<object> LookupFilterAsync(string name, CancellationToken cancellationToken = default)

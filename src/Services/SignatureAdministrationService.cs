@@ -197,7 +197,7 @@ public sealed class SignatureAdministrationService
 
       if (id is null)
 
-        id = id ?? MasterDataReferences.FindCreated(signatures,
+        id = MasterDataReferences.FindCreated(signatures,
 
          await ListSignatureEntriesAsync(cancellationToken), name,
 

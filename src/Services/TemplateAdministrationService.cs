@@ -454,16 +454,12 @@ public sealed class TemplateAdministrationService
 
     private async Task<IReadOnlyList<AssignmentDefinition>> ListTemplateEntriesAsync(CancellationToken cancellationToken)
     {
-        var response = _client.Template.GetCompleteListAsync(cancellationToken);
-        var raw = await BackendResponse.RawAsync(response);
-        return MasterDataReferences.ToDefinitions(raw);
+        return MasterDataReferences.ToDefinitions(await BackendResponse.RawAsync(_client.Template.GetCompleteListAsync(cancellationToken)));
     }
 
     /// <summary>Lädt alle sichtbaren Gruppen als Namensreferenzen.</summary>
     private async Task<IReadOnlyList<AssignmentDefinition>> ListGroupsAsync(CancellationToken cancellationToken)
     {
-        var response = _client.Group.GetCompleteListAsync(cancellationToken: cancellationToken);
-        var raw = await BackendResponse.RawAsync(response);
-        return MasterDataReferences.ToDefinitions(raw);
+        return MasterDataReferences.ToDefinitions(await BackendResponse.RawAsync(_client.Group.GetCompleteListAsync(cancellationToken: cancellationToken)));
     }
 }

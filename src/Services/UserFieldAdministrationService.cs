@@ -336,8 +336,7 @@ public sealed class UserFieldAdministrationService
 
     private async Task<IReadOnlyList<AssignmentDefinition>> ListUserFieldsAsync(CancellationToken cancellationToken)
     {
-        var fields = await BackendResponse.RawAsync(
-            _client.UserField.GetListAsync(cancellationToken));
-        return MasterDataReferences.ToDefinitions(fields);
+        return MasterDataReferences.ToDefinitions(await BackendResponse.RawAsync(
+            _client.UserField.GetListAsync(cancellationToken)));
     }
 }

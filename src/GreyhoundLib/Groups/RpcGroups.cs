@@ -1,5 +1,4 @@
 using Greyhound.Mcp.GreyhoundLib.Shared;
-using Greyhound.Mcp.GreyhoundLib.Groups;
 using System.Text.Json;
 
 namespace Greyhound.Mcp.GreyhoundLib.Groups;

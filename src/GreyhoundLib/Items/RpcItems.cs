@@ -1,5 +1,4 @@
 using System.Text.Json;
-using Greyhound.Mcp.GreyhoundLib.Items;
 using Greyhound.Mcp.GreyhoundLib.Shared;
 
 namespace Greyhound.Mcp.GreyhoundLib.Items;

@@ -70,8 +70,7 @@ public sealed class ClassificationCapabilityTools
     {
         // state is forwarded as a raw string and is not checked here. Which states fit which item
         // kind or direction is left to the service and the server behind it.
-        var result = await itemClassificationService.SetItemStateAsync(ItemIds(item_id, item_ids), state, remark);
-        return result;
+        return await itemClassificationService.SetItemStateAsync(ItemIds(item_id, item_ids), state, remark);
     }
 
     [McpServerTool(Name = "set_item_user")]
@@ -93,8 +92,7 @@ public sealed class ClassificationCapabilityTools
     {
         // user is a JsonElement so one argument can carry a display name, a login name or a
         // numeric ID. It is passed on unresolved, and the service does the lookup.
-        var result = await itemClassificationService.SetItemUserAsync(ItemIds(item_id, item_ids), user, remark);
-        return result;
+        return await itemClassificationService.SetItemUserAsync(ItemIds(item_id, item_ids), user, remark);
     }
 
     [McpServerTool(Name = "set_item_group")]
@@ -115,8 +113,7 @@ public sealed class ClassificationCapabilityTools
     public async Task<object> SetItemGroup(JsonElement group, long? item_id = null, long[]? item_ids = null, string? remark = null)
     {
         // Like user, group may be a name or a numeric ID, and it reaches the service unresolved.
-        var result = await itemClassificationService.SetItemGroupAsync(ItemIds(item_id, item_ids), group, remark);
-        return result;
+        return await itemClassificationService.SetItemGroupAsync(ItemIds(item_id, item_ids), group, remark);
     }
 
     [McpServerTool(Name = "set_item_topic")]
@@ -138,8 +135,7 @@ public sealed class ClassificationCapabilityTools
     {
         // The clearing values 0 and '' travel inside the JsonElement unchanged. Telling a clear
         // apart from a lookup by name or ID is therefore up to the service.
-        var result = await itemClassificationService.SetItemTopicAsync(ItemIds(item_id, item_ids), topic, remark);
-        return result;
+        return await itemClassificationService.SetItemTopicAsync(ItemIds(item_id, item_ids), topic, remark);
     }
 
     [McpServerTool(Name = "set_item_color")]
@@ -160,8 +156,7 @@ public sealed class ClassificationCapabilityTools
     public async Task<object> SetItemColor(JsonElement color, long? item_id = null, long[]? item_ids = null, string? remark = null)
     {
         // Same handling as topic: name, ID, 0 or '' are all forwarded as the raw JsonElement.
-        var result = await itemClassificationService.SetItemColorAsync(ItemIds(item_id, item_ids), color, remark);
-        return result;
+        return await itemClassificationService.SetItemColorAsync(ItemIds(item_id, item_ids), color, remark);
     }
 
     /// <summary>
@@ -213,8 +208,7 @@ public sealed class ClassificationCapabilityTools
     public async Task<object> SetItemDone(bool value = true, long? item_id = null, long[]? item_ids = null, string? remark = null)
     {
         // Changes only the done flag; the item's state is left untouched.
-        var result = await itemClassificationService.SetItemDoneAsync(ItemIds(item_id, item_ids), value, remark);
-        return result;
+        return await itemClassificationService.SetItemDoneAsync(ItemIds(item_id, item_ids), value, remark);
     }
 
     [McpServerTool(Name = "set_item_waiting")]
@@ -236,8 +230,7 @@ public sealed class ClassificationCapabilityTools
     {
         // Whether the item kind supports the waiting flag is not checked here; only the server's
         // answer decides.
-        var result = await itemClassificationService.SetItemWaitingAsync(ItemIds(item_id, item_ids), value, remark);
-        return result;
+        return await itemClassificationService.SetItemWaitingAsync(ItemIds(item_id, item_ids), value, remark);
     }
 
     /// <summary>
@@ -263,8 +256,7 @@ public sealed class ClassificationCapabilityTools
     [ToolPolicy]
     public async Task<object> SetItemTrash(bool value = true, long? item_id = null, long[]? item_ids = null, string? remark = null)
     {
-        var result = await itemClassificationService.SetItemTrashAsync(ItemIds(item_id, item_ids), value, remark);
-        return result;
+        return await itemClassificationService.SetItemTrashAsync(ItemIds(item_id, item_ids), value, remark);
     }
 
     [McpServerTool(Name = "set_item_escalated")]
@@ -286,8 +278,7 @@ public sealed class ClassificationCapabilityTools
     {
         // Same id and remark handling as the other flag setters; escalation is a plain boolean per
         // item.
-        var result = await itemClassificationService.SetItemEscalatedAsync(ItemIds(item_id, item_ids), value, remark);
-        return result;
+        return await itemClassificationService.SetItemEscalatedAsync(ItemIds(item_id, item_ids), value, remark);
     }
 
     [McpServerTool(Name = "set_item_spam")]
@@ -310,8 +301,7 @@ public sealed class ClassificationCapabilityTools
     {
         // As with waiting, rejection for non-message kinds comes from the server, not from this
         // wrapper.
-        var result = await itemClassificationService.SetItemSpamAsync(ItemIds(item_id, item_ids), value, remark);
-        return result;
+        return await itemClassificationService.SetItemSpamAsync(ItemIds(item_id, item_ids), value, remark);
     }
 
     /// <summary>
@@ -325,8 +315,7 @@ public sealed class ClassificationCapabilityTools
     [ToolPolicy]
     public async Task<object> SetItemRead(bool value = true, long? item_id = null, long[]? item_ids = null, string? remark = null)
     {
-        var result = await itemClassificationService.SetItemReadAsync(ItemIds(item_id, item_ids), value, remark);
-        return result;
+        return await itemClassificationService.SetItemReadAsync(ItemIds(item_id, item_ids), value, remark);
     }
 
     /// <summary>
@@ -346,8 +335,7 @@ public sealed class ClassificationCapabilityTools
     {
         // Goes to ItemNumberService, not the classification service, although it takes the same id
         // arguments and uses ItemIds the same way.
-        var result = await itemNumberService.SetItemTaskNumberAsync(ItemIds(item_id, item_ids), number, all_items_in_thread, remark);
-        return result;
+        return await itemNumberService.SetItemTaskNumberAsync(ItemIds(item_id, item_ids), number, all_items_in_thread, remark);
     }
 
     /// <summary>
@@ -368,13 +356,12 @@ public sealed class ClassificationCapabilityTools
         // list and apply its default category lookup. Each JsonElement is boxed to object without
         // being inspected, so names and numeric IDs arrive in the service in their original JSON
         // form.
-        var result = await assignmentService.CreateColorAsync(
+        return await assignmentService.CreateColorAsync(
             name,
             color,
             categories?.Cast<object?>().ToArray(),
             description,
             create_anyway);
-        return result;
     }
 
     /// <summary>
@@ -392,13 +379,12 @@ public sealed class ClassificationCapabilityTools
     {
         // Same null-preserving conversion as in CreateColor: omitted categories stay null, and an
         // explicit empty array stays empty.
-        var result = await assignmentService.CreateTopicAsync(
+        return await assignmentService.CreateTopicAsync(
             name,
             parent,
             categories?.Cast<object?>().ToArray(),
             description,
             create_anyway);
-        return result;
     }
 
     /// <summary>
@@ -417,13 +403,12 @@ public sealed class ClassificationCapabilityTools
         // null for name, parent, categories or description means "leave unchanged" in the service,
         // because this wrapper passes them on without filling in defaults. An empty categories
         // array is forwarded as-is, not dropped.
-        var result = await assignmentService.UpdateTopicAsync(
+        return await assignmentService.UpdateTopicAsync(
             topic,
             name,
             parent,
             categories?.Cast<object?>().ToArray(),
             description);
-        return result;
     }
 
     /// <summary>
@@ -439,8 +424,7 @@ public sealed class ClassificationCapabilityTools
     [ToolPolicy(Config = true, Destructive = true)]
     public async Task<object> DeleteTopic(JsonElement topic)
     {
-        var result = await assignmentService.DeleteTopicAsync(topic);
-        return result;
+        return await assignmentService.DeleteTopicAsync(topic);
     }
 
     /// <summary>
@@ -458,13 +442,12 @@ public sealed class ClassificationCapabilityTools
     {
         // A null new_color leaves the stored colour as it is; only the fields passed here are
         // changed.
-        var result = await assignmentService.UpdateColorAsync(
+        return await assignmentService.UpdateColorAsync(
             color,
             name,
             new_color,
             categories?.Cast<object?>().ToArray(),
             description);
-        return result;
     }
 
     /// <summary>
@@ -480,8 +463,7 @@ public sealed class ClassificationCapabilityTools
     {
         // The label is passed unresolved, as a name or an ID, and the service does the lookup
         // before deleting.
-        var result = await assignmentService.DeleteColorAsync(color);
-        return result;
+        return await assignmentService.DeleteColorAsync(color);
     }
 
     /// <summary>

@@ -41,8 +41,7 @@ public sealed class CommunicationCapabilityTools
         // ReplyToItemRequest is built positionally. topic and color are both JsonElement?, so
         // swapping them still compiles and silently exchanges the two values. Keep this order in
         // step with the record's.
-        var result = await _communicationService.SetItemQuestionExAsync(new ReplyToItemRequest(item_id, topic, color, text_block_ref, remark));
-        return result;
+        return await _communicationService.SetItemQuestionExAsync(new ReplyToItemRequest(item_id, topic, color, text_block_ref, remark));
     }
 
     /// <summary>
@@ -76,7 +75,9 @@ public sealed class CommunicationCapabilityTools
         // body_text and body_html, and direction and sender are all strings. A reordering the
         // compiler accepts would still mix up their values, so keep this list aligned with the
         // CreateCommunicationItemRequest constructor.
-        var result = await _communicationService.CreateItemAsync(new CreateCommunicationItemRequest(
+        // The default priority "normal" mirrors the schema's stated standard. Change the two
+        // together.
+        return await _communicationService.CreateItemAsync(new CreateCommunicationItemRequest(
             kind,
             subject,
             group,
@@ -94,9 +95,6 @@ public sealed class CommunicationCapabilityTools
             user_fields,
             direction,
             sender));
-        // The default priority "normal" mirrors the schema's stated standard. Change the two
-        // together.
-        return result;
     }
 
     /// <summary>
@@ -124,8 +122,7 @@ public sealed class CommunicationCapabilityTools
         // Every optional field except recipients, template and user_fields is a string?, and they
         // sit side by side. Swapping any two, such as body_html and source_html, compiles
         // unnoticed, so match the UpdateDraftRequest order exactly.
-        var result = await _draftService.UpdateDraftAsync(new UpdateDraftRequest(item_id, subject, body_html, body_text, recipients, group, topic, priority, template, user_fields, source_html));
-        return result;
+        return await _draftService.UpdateDraftAsync(new UpdateDraftRequest(item_id, subject, body_html, body_text, recipients, group, topic, priority, template, user_fields, source_html));
     }
 
     [McpServerTool(Name = "update_item")]
@@ -141,8 +138,7 @@ public sealed class CommunicationCapabilityTools
     {
         // body_html and body_text are adjacent string? arguments. Their order must match
         // UpdateItemAsync's signature.
-        var result = await _itemContentService.UpdateItemAsync(item_id, subject, body_html, body_text, user_fields);
-        return result;
+        return await _itemContentService.UpdateItemAsync(item_id, subject, body_html, body_text, user_fields);
     }
 
     [McpServerTool(Name = "delete_item_permanent")]
@@ -153,8 +149,7 @@ public sealed class CommunicationCapabilityTools
     {
         // This method asks for nothing before deleting. The confirmation step exists only as an
         // instruction in DeleteItemPermanentDescription.
-        var result = await _communicationService.DeleteItemPermanentAsync(item_id);
-        return result;
+        return await _communicationService.DeleteItemPermanentAsync(item_id);
     }
 }
 

@@ -138,7 +138,7 @@ internal static class ItemToolInputs
             }
 
             return new UserFieldFilter(
-                input.field_id is null ? null : (long)input.field_id,
+                input.field_id,
                 input.field_name,
                 ParseEnum(input.op, UserFieldOperators, "user_field_filters.op", UserFieldComparison.Equal),
                 input.value ?? "",

@@ -32,8 +32,7 @@ public sealed class LockCapabilityTools
     {
         // The service result is passed back unchanged. Nothing here pairs this call with an
         // unlock.
-        var result = await _service.LockItemAsync(item_id);
-        return result;
+        return await _service.LockItemAsync(item_id);
     }
 
     [
@@ -45,7 +44,6 @@ public sealed class LockCapabilityTools
     ]
     public async Task<object> UnlockItem(long item_id)
     {
-        var result = await _service.UnlockItemAsync(item_id);
-        return result;
+        return await _service.UnlockItemAsync(item_id);
     }
 }

@@ -36,8 +36,7 @@ public sealed class MetadataCapabilityTools
     {
         // The service result is returned unchanged. No wrapping or error mapping happens in this
         // layer.
-        var result = await _service.AddRemarkAsync(new AddRemarkRequest(item_id, remark));
-        return result;
+        return await _service.AddRemarkAsync(new AddRemarkRequest(item_id, remark));
     }
 
     /// <summary>
@@ -72,12 +71,11 @@ public sealed class MetadataCapabilityTools
         // A non-null item_ids always wins, so a call that passes both item_id and item_ids updates
         // only the list. If neither is given, an empty array reaches the service. An empty
         // item_ids array is passed on as it is.
-        var result = await _service.SetItemUserFieldAsync(new SetItemUserFieldRequest(
+        return await _service.SetItemUserFieldAsync(new SetItemUserFieldRequest(
             item_ids ?? (item_id.HasValue ? [item_id.Value] : Array.Empty<long>()),
             field_name,
             value,
             remark));
-        return result;
     }
 
     [
@@ -95,10 +93,9 @@ public sealed class MetadataCapabilityTools
     {
         // The fields dictionary goes straight to the service. An empty dictionary is not rejected
         // here.
-        var result = await _service.SetItemUserFieldsAsync(new SetItemUserFieldsRequest(
+        return await _service.SetItemUserFieldsAsync(new SetItemUserFieldsRequest(
             item_id,
             fields,
             remark));
-        return result;
     }
 }
