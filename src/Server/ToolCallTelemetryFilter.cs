@@ -37,7 +37,7 @@ public static partial class ToolCallTelemetryFilter
             var correlationId = Guid.NewGuid().ToString("N");
             // Starts as the exception outcome; only success or cancellation overwrite it, so any
             // other throw is recorded as unhandled_exception.
-            var outcome = ("error", ExceptionErrorCode);
+            (string Status, string? ErrorCode) outcome = ("error", ExceptionErrorCode);
 
             try
             {
@@ -65,8 +65,8 @@ public static partial class ToolCallTelemetryFilter
                         tool,
                         correlationId,
                         transport,
-                        outcome.Item1,
-                        outcome.Item2,
+                        outcome.Status,
+                        outcome.ErrorCode,
                         durationMs));
                 }
             }

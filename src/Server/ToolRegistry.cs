@@ -8,11 +8,6 @@ using ModelContextProtocol.Server;
 
 namespace Greyhound.Mcp.Server;
 
-/// <summary>
-///     Single source of truth for the set of GREYHOUND MCP tools and their
-///     contract attributes.
-///     Tools flagged as Send form the opt-in send group (GREYHOUND_ALLOW_SEND).
-/// </summary>
 public sealed record ToolContract(
     string Name,
     bool Mutation,
@@ -31,6 +26,11 @@ public sealed record ToolContract(
     };
 }
 
+/// <summary>
+///     Single source of truth for the set of GREYHOUND MCP tools and their
+///     contract attributes.
+///     Tools flagged as Send form the opt-in send group (GREYHOUND_ALLOW_SEND).
+/// </summary>
 public static class ToolRegistry
 {
     /// <summary>

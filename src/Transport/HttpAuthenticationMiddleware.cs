@@ -7,7 +7,6 @@ namespace Greyhound.Mcp.Transport;
 /// </summary>
 public sealed class HttpAuthenticationMiddleware
 {
-    /// <summary>Reports an absent/empty or unsupported authorization as HTTP 401 + JSON.</summary>
     private readonly RequestDelegate _next;
 
     public HttpAuthenticationMiddleware(RequestDelegate next)
@@ -32,6 +31,7 @@ public sealed class HttpAuthenticationMiddleware
         "2025-11-25",
     };
 
+    /// <summary>Reports an absent/empty or unsupported authorization as HTTP 401 + JSON.</summary>
     public async Task InvokeAsync(HttpContext context)
     {
         // As in the catalog middleware, only "/mcp" and its sub-paths are checked.

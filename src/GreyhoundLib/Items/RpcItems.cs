@@ -139,7 +139,7 @@ public sealed class RpcItems
     }
 
     /// <summary>
-    /// The number is sent as a string. The result is long?, so a null Result has to be handled by
+    /// The number is sent as a string. The result is long?, so a null Value has to be handled by
     /// the caller of this method.
     /// </summary>
     public Task<RpcResponse<long?>> GetLastModifiedForTaskNumberAsync(
